@@ -128,7 +128,7 @@ namespace SigToolESIDeviceGV
             {
                 try
                 {
-                    m_client.GemViewDeviceVID_PID();
+                    m_client.get_GemViewDeviceVID_PID();
                 }
                 catch (Exception)
                 {
@@ -170,7 +170,7 @@ namespace SigToolESIDeviceGV
                 ServiceControllerStatus status = ServiceControllerStatus.Stopped;
                 try
                 {
-                    status = GetProxy().GemViewServiceState;
+                    status = GetProxy().get_GemViewServiceState();
                 }
                 catch (Exception ex)
                 {
@@ -184,7 +184,7 @@ namespace SigToolESIDeviceGV
                 log.Debug("Set via WCF proxy");
                 try
                 {
-                    GetProxy().GemViewServiceEnable = value;
+                    GetProxy().set_GemViewServiceEnable(value);
                 }
                 catch (Exception ex)
                 {
@@ -209,13 +209,13 @@ namespace SigToolESIDeviceGV
             get
             {
                 bool penEnable = true;
-                if (ESIConfigures.PenControlCase != PenEnableMode.NONE)
+                if (ESIConfigures.PenControlCase != PenEnableMode.AnyTime)
                     penEnable = GemViewPenEnable;
                 return penEnable;
             }
             set
             {
-                if (ESIConfigures.PenControlCase != PenEnableMode.NONE)
+                if (ESIConfigures.PenControlCase != PenEnableMode.AnyTime)
                     GemViewPenEnable = value;
             }
         }

@@ -622,7 +622,7 @@ namespace SigToolESIDeviceGV
         /// Only the base ISigHost interface takes commands; with any other host type this returns
         /// null without calling anything.
         /// </summary>
-        internal object CallHostDoCommand(string functionName, object attachment1, object attachment2, object attachment3)
+        internal object CallHostDoCommand(string functionName, object attachment1 = null, object attachment2 = null, object attachment3 = null)
         {
             Func<object, string> valueStr =  (x) => string.Format("{0}/{1}", (x != null)? x.GetType().ToString() : "NULL", (x != null)? x.ToString() : "NULL");
             log.Debug($"functionName: {functionName}, parameters (Type/Value): {valueStr(attachment1)}, {valueStr(attachment2)}, {valueStr(attachment3)}");
@@ -1168,9 +1168,9 @@ namespace SigToolESIDeviceGV
             mConsoleForm._GvForm.IdleAppearance = GemViewDisplayIdleAppearance.Regular;
             mConsoleForm._GvForm.Show();
             mConsoleForm._GvForm.InkEnabled = true;
-            // Pen control goes on here in every mode except Never; DisableCapture or Hide turn it
+            // Pen control goes on here in every mode except AnyTime; DisableCapture or Hide turn it
             // off again depending on the mode.
-            if (ESIConfigures.PenControlCase != PenEnableMode.Never)
+            if (ESIConfigures.PenControlCase != PenEnableMode.AnyTime)
             {
                 DeviceControl.GemViewPenEnable4PenControl = true;
             }
@@ -1208,9 +1208,9 @@ namespace SigToolESIDeviceGV
                     break;
             }
 
-            // Pen control is switched off unless the mode is Never and the appearance is not
+            // Pen control is switched off unless the mode is AnyTime and the appearance is not
             // Default.
-            if ((ESIConfigures.PenControlCase != PenEnableMode.Never) ||
+            if ((ESIConfigures.PenControlCase != PenEnableMode.AnyTime) ||
                    (ESIConfigures.GemViewDisplayAppearance == GemViewDisplayIdleAppearance.Default))
             {
                 DeviceControl.GemViewPenEnable4PenControl = false;

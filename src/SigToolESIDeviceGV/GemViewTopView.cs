@@ -490,7 +490,7 @@ namespace SigToolESIDeviceGV
             set
             {
                 // The event mask is set on every change, before the tablet state changes.
-                axSigPlus.SetEventEnableMask((Int16)( enMaskValues.penUpEventMask | enMaskValues.hardwareMask));
+                axSigPlus.SetEventEnableMask((Int16)(SigPlusEventEnableFalgs.PenUp | SigPlusEventEnableFalgs.AutoFire));
 
                 axSigPlus.TabletState = (Int16)(value ? 1 : 0);
                 // While imported data is shown, turning the tablet off leaves the signing panel
@@ -667,11 +667,11 @@ namespace SigToolESIDeviceGV
                 case SigDataTypeEnum.RawSigImage:
                     if (Settings.ESISignatureImage_BMP)
                     {
-                        axSigPlus_Dumy.ImageFileFormat = (Int16)SigPlusImageFileFormat.BMP;
+                        axSigPlus_Dumy.ImageFileFormat = (Int16)SigPlusImageFileFormat.BMPUncompressed;
                     }
                     else
                     { 
-                        axSigPlus_Dumy.ImageFileFormat = (Int16)SigPlusImageFileFormat.TIFF_MODCCITT_256_1_STRIP;
+                        axSigPlus_Dumy.ImageFileFormat = (Int16)SigPlusImageFileFormat.TIFFCCIT;
                     } 
 
                     // Rendering uses the dummy control, so the image size, pen width and

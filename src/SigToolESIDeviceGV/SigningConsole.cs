@@ -28,8 +28,8 @@ namespace SigToolESIDeviceGV
         /// </summary>
         public void Show()
         {
-            // In the optical screen case the console stays hidden.
-            if (ESIConfigures.ESIUseCase.OpticalScreen == ESIConfigures.UseCase)
+            // With no console window, the console stays hidden.
+            if (ESIMode.NoConsoleWindow == ESIConfigures.UseCase)
             {
                 this.Hide ();
             }
@@ -47,8 +47,6 @@ namespace SigToolESIDeviceGV
         {
             switch (buttonID)
             {
-                case ButtonID.None:
-                    break;
                 case ButtonID.Previous:
                     btn_prev_Click(sender, null);
                     break;
@@ -80,7 +78,7 @@ namespace SigToolESIDeviceGV
 
             // Gemview Form Init
             _GvForm = new GemViewTopView(this);
-            _GvForm.Packet += new PacketHandler(this.HandlePoint);
+            _GvForm.Packet += new SollaRix.PacketHandler(this.HandlePoint);
             _GvForm.Stroke += new Microsoft.Ink.InkCollectorStrokeEventHandler(this.StrokeProcess);            
             _GvForm.ButtonClickedEvent += new ButtonClickedHandler(ProcessSigningButtonEvents);
 

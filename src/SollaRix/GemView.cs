@@ -410,9 +410,9 @@ namespace SollaRix
                 // detailed queries.
                 if (Enum.IsDefined(typeof(GemViewAPIs.DeviceStatus), (int)retStatus))
                 {
-                    int stateVal = (int)(retStatus == (int)GemViewAPIs.DeviceStatus.Connected
+                    int stateVal = (int)(retStatus == (int)GemViewAPIs.DeviceStatus.DEVICE_CONNECTED
                         ? PenDeviceState.Closed        // Update to closed state (wait to open next)
-                        : PenDeviceState.Disconnected);
+                        : PenDeviceState.NotDetected);
                     _changeStateTo((PenDeviceState)stateVal);
                 }
                 else
@@ -576,7 +576,7 @@ namespace SollaRix
                     // Convert unit:100 ns into millisecond
                     PenData penData = new PenData(onePacket.X, onePacket.Y, onePacket.Press,
                         (int)((System.DateTime.Now.Subtract(_openTime).Ticks) / 10000),
-                        screenX, screenY, ButtonState.NoButton);
+                        screenX, screenY, Components.Tablet.ButtonState.NoButton);
                     lock (_lock4penDataQueue)
                     {
                         _penDataQueue.Enqueue(penData);

@@ -14,7 +14,7 @@ namespace SollaRix
       public int rawX;
       public int rawY;
       public int pressure;
-      public ButtonState button;
+      public Components.Tablet.ButtonState button;
       public int timeStamp;
       public int desktopX;
       public int desktopY;
@@ -36,7 +36,7 @@ namespace SollaRix
 		this.desktopY = 0;
 	  }
 
-	  public PenData(int x, int y, int p, int t, int dX, int dY, ButtonState b)
+	  public PenData(int x, int y, int p, int t, int dX, int dY, Components.Tablet.ButtonState b)
       {
          this.rawX = x;
          this.rawY = y;

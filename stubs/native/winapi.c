@@ -1,0 +1,1 @@
+/* Windows API stand-in: written with the issue "Windows API stand-in". */

@@ -1,0 +1,42 @@
+using System;
+using System.Drawing;
+using SollaRix;
+using Xunit;
+
+namespace SigToolESIDeviceGV.Tests
+{
+    public class DesktopSnapshotTests
+    {
+        [Fact]
+        public void TextRoundTripKeepsNameIndexTimestampAndBounds()
+        {
+            var snapshot = new DesktopSnapshot
+            {
+                SelectDisplayName = @"\\.\DISPLAY2",
+                SelectBoundIndex = 1,
+                Timestamp = new DateTime(2026, 3, 4, 5, 6, 7),
+            };
+            snapshot.AddDisplayBound(new Rectangle(0, 0, 1280, 1024));
+            snapshot.AddDisplayBound(new Rectangle(1280, 0, 1280, 800));
+
+            var copy = new DesktopSnapshot(snapshot.ToString(), 3);
+
+            Assert.Equal(@"\\.\DISPLAY2", copy.SelectDisplayName);
+            Assert.Equal(1, copy.SelectBoundIndex);
+            Assert.Equal(snapshot.Timestamp, copy.Timestamp);
+            Assert.Equal(snapshot.DisplayBounds, copy.DisplayBounds);
+            Assert.Equal(3, copy.RegistryIndex);
+        }
+
+        [Fact]
+        public void MalformedTextLeavesTheSnapshotUnchanged()
+        {
+            var snapshot = new DesktopSnapshot { SelectDisplayName = "kept", SelectBoundIndex = 2 };
+
+            Assert.False(snapshot.ScanFromString("only|three|fields"));
+            Assert.False(snapshot.ScanFromString("name|not a date|0|0, 0, 1, 1"));
+            Assert.Equal("kept", snapshot.SelectDisplayName);
+            Assert.Equal(2, snapshot.SelectBoundIndex);
+        }
+    }
+}
