@@ -2,7 +2,7 @@
 # Display stand-in: starts an X server with two monitors, the primary 1280x1024 at 0,0 and the
 # GemView pen display 1280x800 to its right, using Xorg's dummy video driver (Xvfb would put every
 # head at 0,0). Usage: stubs/start-display.sh [display-number]; prints the DISPLAY it started and
-# leaves the server's pid in /tmp/sigtool-xorg.pid. Stop it with: kill "$(cat /tmp/sigtool-xorg.pid)".
+# leaves the server's pid (when it starts one; a server already on that display is reused) in /tmp/sigtool-xorg.pid. Stop it with: kill "$(cat /tmp/sigtool-xorg.pid)".
 set -euo pipefail
 num="${1:-99}"
 conf=/tmp/sigtool-xorg-dummy.conf
@@ -28,12 +28,14 @@ Section "Screen"
     EndSubSection
 EndSection
 CONF
+if ! DISPLAY=":$num" xrandr >/dev/null 2>&1; then
 Xorg ":$num" -noreset -nolisten tcp -config "$conf" -logfile "/tmp/sigtool-xorg-$num.log" >/dev/null 2>&1 &
 echo $! > /tmp/sigtool-xorg.pid
 for _ in $(seq 1 50); do
     DISPLAY=":$num" xrandr >/dev/null 2>&1 && break
     sleep 0.2
 done
+fi
 export DISPLAY=":$num"
 xrandr --fb 2560x1024 --output DUMMY0 --mode 1280x1024 --pos 0x0
 xrandr --setmonitor GEMVIEW 1280/217x800/136+1280+0 none

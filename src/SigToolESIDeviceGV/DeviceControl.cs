@@ -210,13 +210,13 @@ namespace SigToolESIDeviceGV
             {
                 bool penEnable = true;
                 if (ESIConfigures.PenControlCase != PenEnableMode.AnyTime)
-                    penEnable = GemViewPenEnable;
+                    penEnable = GemViewPenEnableViaService;
                 return penEnable;
             }
             set
             {
                 if (ESIConfigures.PenControlCase != PenEnableMode.AnyTime)
-                    GemViewPenEnable = value;
+                    GemViewPenEnableViaService = value;
             }
         }
 
