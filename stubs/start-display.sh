@@ -37,6 +37,14 @@ for _ in $(seq 1 50); do
 done
 fi
 export DISPLAY=":$num"
-xrandr --fb 2560x1024 --output DUMMY0 --mode 1280x1024 --pos 0x0
-xrandr --setmonitor GEMVIEW 1280/217x800/136+1280+0 none
+# One 2560x1024 output, so that the pointer (the pen) reaches the whole desktop, split into two
+# RandR monitors, which the X server reports as the two Xinerama heads.
+if ! xrandr --listmonitors | grep -q ' PRIMARY '; then
+    xrandr --delmonitor GEMVIEW >/dev/null 2>&1 || true
+    xrandr --newmode 2560x1024_60 218.00 2560 2720 2992 3424 1024 1027 1037 1063 -hsync +vsync
+    xrandr --addmode DUMMY0 2560x1024_60
+    xrandr --output DUMMY0 --mode 2560x1024_60 --pos 0x0 --primary
+    xrandr --setmonitor PRIMARY 1280/339x1024/271+0+0 DUMMY0 >/dev/null
+    xrandr --setmonitor GEMVIEW 1280/217x800/136+1280+0 none >/dev/null
+fi
 echo ":$num"

@@ -57,6 +57,7 @@ namespace SollaRix
                        targetHdc,
                         0, 0,
                          (WinAPIs.TernaryRasterOperations)(WinAPIs.TernaryRasterOperations.WHITENESS));
+                targetGfx.ReleaseHdc(targetHdc);
                 targetGfx.Dispose();
                 bmp.Dispose();
                 bmpbak.Dispose();
