@@ -288,7 +288,7 @@ namespace SollaRix
             if (PenDeviceState.Opened == _state)
             {
                 // Wait for PenData read thread exiting
-                if ((null != _penDataThread) && (0 != (_penDataThread.ThreadState & System.Threading.ThreadState.Running)))
+                if ((null != _penDataThread) && _penDataThread.IsAlive)
                 {
                     _penDataThread.Join(PEN_DATA_READING_THREAD_JOIN_TIMEOUT_MS);
                 }
