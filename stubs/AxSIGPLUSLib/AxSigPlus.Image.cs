@@ -1,7 +1,8 @@
 // SigPlus stand-in, drawing: the control's own display and the signature images, rendered with
 // System.Drawing. ImageFileFormat takes the codes of SigPlusImageFileFormat: 0-1 BMP (System.Drawing
 // writes no RLE), 2 one-bit BMP, 3/4 JPEG at quality 20/100, 5/6 TIFF uncompressed/LZW, 7 WMF,
-// 8 EMF, 9/10/11 one-bit TIFF plain/inverted/CCITT4; a format System.Drawing can't write fails.
+// 8 EMF, 9/10/11 black and white TIFF plain/inverted/CCITT4; a format System.Drawing can't write
+// fails.
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
@@ -198,8 +199,10 @@ namespace AxSIGPLUSLib
                 case 7: image.Save(to, ImageFormat.Wmf); break;
                 case 8: image.Save(to, ImageFormat.Emf); break;
                 case 9: case 10: case 11:
+                    // libgdiplus writes no one-bit TIFF: the black and white copy goes out at full depth.
                     using (Bitmap mono = OneBit(image, ImageFileFormat == 10))
-                        Save(mono, to, "image/tiff", Encoder.Compression, (long)(ImageFileFormat == 11 ? EncoderValue.CompressionCCITT4 : EncoderValue.CompressionNone));
+                    using (Bitmap flat = new Bitmap(mono))
+                        Save(flat, to, "image/tiff", Encoder.Compression, (long)(ImageFileFormat == 11 ? EncoderValue.CompressionCCITT4 : EncoderValue.CompressionNone));
                     break;
                 default: throw new NotSupportedException("Unknown ImageFileFormat " + ImageFileFormat);
             }

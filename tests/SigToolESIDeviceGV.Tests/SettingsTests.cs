@@ -103,5 +103,67 @@ namespace SigToolESIDeviceGV.Tests
                 DeviceControl.GemViewPenEnable4PenControl = true;
             }
         }
+
+        private static readonly string Snapshots = @"SOFTWARE\Evrinex Systems, Inc.\GemView\DisplaySnapShots\" + System.Environment.UserName;
+
+        private static string Snapshot(string name, int index, System.DateTime time, params Rectangle[] bounds)
+        {
+            var snapshot = new DesktopSnapshot { SelectDisplayName = name, SelectBoundIndex = index, Timestamp = time };
+            snapshot.DisplayBounds.AddRange(bounds);
+            return snapshot.ToString();
+        }
+
+        private static RegistryValues EmptySlots()
+        {
+            var reg = new RegistryValues().Set(Snapshots, "DisplayNameTimestamp", null);
+            for (int i = 0; i < 10; i++)
+                reg.Set(Snapshots, "DisplayName" + i, null);
+            return reg;
+        }
+
+        private static DesktopSnapshot Slot(int i) =>
+            new DesktopSnapshot((string)Registry.LocalMachine.OpenSubKey(Snapshots).GetValue("DisplayName" + i, ""), i);
+
+        [Fact]
+        public void GemViewDisplayNameIsStoredWithTheDesktopAndReadBackWhileFresh()
+        {
+            var desktop = new[] { new Rectangle(0, 0, 1280, 1024), new Rectangle(1280, 0, 1280, 800) };
+            var other = new[] { new Rectangle(0, 0, 800, 600), new Rectangle(800, 0, 800, 600) };
+            var old = System.DateTime.Now.AddDays(-1);
+            using (var reg = EmptySlots())
+            {
+                reg.Set(Snapshots, "DisplayName0", Snapshot(@"\\.\DISPLAY5", 0, old, other))
+                   .Set(Snapshots, "DisplayName1", Snapshot(@"\\.\DISPLAY6", 0, old, desktop));
+                Settings.GemViewDisplayName = @"\\.\DISPLAY2";
+                Assert.Equal(@"\\.\DISPLAY2", Slot(1).SelectDisplayName);
+                Assert.Equal(desktop, Slot(1).DisplayBounds);
+                Assert.Equal(@"\\.\DISPLAY5", Slot(0).SelectDisplayName);
+                Assert.True(Slot(1).Timestamp > old);
+
+                reg.Set(Snapshots, "DisplayName1", Snapshot(@"\\.\DISPLAY2", 1, old, desktop));
+                Assert.Equal("Display 1", Settings.GemViewDisplayName);
+                reg.Set(Snapshots, "DisplayNameTimestamp", old.ToString());
+                Assert.Equal("", Settings.GemViewDisplayName);
+            }
+        }
+
+        [Fact]
+        public void ANewDesktopTakesAnIdleSlotElseTheOldest()
+        {
+            var other = new[] { new Rectangle(0, 0, 800, 600), new Rectangle(800, 0, 800, 600) };
+            var now = System.DateTime.Now;
+            using (var reg = EmptySlots())
+            {
+                for (int i = 0; i < 10; i++)
+                    if (i != 3)
+                        reg.Set(Snapshots, "DisplayName" + i, Snapshot(@"\\.\DISPLAY" + i, 0, now.AddMinutes(-i - (i == 6 ? 100 : 0)), other));
+                Settings.GemViewDisplayName = @"\\.\DISPLAY7";
+                Assert.Equal(@"\\.\DISPLAY7", Slot(3).SelectDisplayName);
+
+                reg.Set(Snapshots, "DisplayName3", Snapshot(@"\\.\DISPLAY3", 0, now, other));
+                Settings.GemViewDisplayName = @"\\.\DISPLAY8";
+                Assert.Equal(@"\\.\DISPLAY8", Slot(6).SelectDisplayName);
+            }
+        }
     }
 }
