@@ -173,6 +173,7 @@ namespace SigToolESIDeviceGV.Tests
             string bmpFile = device.GetImage(0, 0);
             Assert.EndsWith(".bmp", bmpFile);
             Terminate(device);
+            Pump(() => !File.Exists(jpg) && !File.Exists(bmpFile), 5000);
             Assert.False(File.Exists(jpg) || File.Exists(bmpFile));
         }
 
