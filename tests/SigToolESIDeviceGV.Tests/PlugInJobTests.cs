@@ -101,19 +101,53 @@ namespace SigToolESIDeviceGV.Tests
         [Fact]
         public void InitializePlacesTheSigningViewOnTheGemViewAndShowsTheConsoleOnlyInRegularMode()
         {
-            _registry.SetEsi("ESIMode", "NoConsoleWindow").SetEsi("BackgroundImageFile", "NONE").SetEsi("BackgroundColor", "Yellow");
+            _registry.SetEsi("ESIMode", "NoConsoleWindow");
             var (device, host, view) = Start();
             Assert.Equal("Display 1", Screen.FromControl(view).DeviceName);
             Assert.True(Screen.AllScreens[1].Bounds.Contains(view.Bounds));
             Assert.False(ConsoleOf(device).Visible);
-            Assert.Equal(Color.Yellow.ToArgb(), view.GetSigPlus().BackColor.ToArgb());
             Assert.Contains("Handle", host.Calls);
+            Assert.NotEqual(0, Field<int>(view.GetSigPlus(), "backgroundHandle"));
             Terminate(device);
 
             _registry.SetEsi("ESIMode", "RegularConsoleWindow");
             (device, host, view) = Start();
             Assert.True(ConsoleOf(device).Visible);
             Terminate(device);
+        }
+
+        [Fact]
+        public void TheBackgroundIsTheImageFileOrAPlainColourForNone()
+        {
+            string file = Path.GetTempFileName();
+            try
+            {
+                using (var blue = new Bitmap(10, 10))
+                {
+                    using (Graphics g = Graphics.FromImage(blue))
+                        g.Clear(Color.Blue);
+                    blue.Save(file, System.Drawing.Imaging.ImageFormat.Bmp);
+                }
+                _registry.SetEsi("BackgroundImageFile", file);
+                var (device, host, view) = Start();
+                Sign(view, device);
+                using (var image = (Bitmap)Image.FromFile(device.GetImage(200, 80)))
+                {
+                    Color corner = image.GetPixel(198, 2);
+                    Assert.True(corner.B > corner.R + 60 && corner.B > corner.G + 60, corner.ToString());
+                }
+                Terminate(device);
+
+                _registry.SetEsi("BackgroundImageFile", "none").SetEsi("BackgroundColor", "Yellow");
+                (device, host, view) = Start();
+                Assert.Equal(Color.Yellow.ToArgb(), view.GetSigPlus().BackColor.ToArgb());
+                Assert.Equal(0, Field<int>(view.GetSigPlus(), "backgroundHandle"));
+                Terminate(device);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
 
         [Fact]
