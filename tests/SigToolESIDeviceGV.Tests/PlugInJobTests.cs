@@ -267,7 +267,7 @@ namespace SigToolESIDeviceGV.Tests
         }
 
         [Fact]
-        public void DisplayContentAnnotationAndTimeStampReachTheViewAndTheImages()
+        public void DisplayContentAnnotationTimeStampThenDisableCaptureAndHide()
         {
             var (device, host, view) = Start();
             var content = new EESigInterfaces.ESignatureDisplayContent { Text = @"Sign here\nplease" };
@@ -279,6 +279,16 @@ namespace SigToolESIDeviceGV.Tests
             Assert.Equal("contract 7", view.GetSigPlus().Annotate);
             Assert.Equal("2026-12-14 10:00", view.GetSigPlus().TimeStamp);
             Assert.True(view.GetDumySigPlus().ImageAnnotate);
+
+            device.DisableCapture();
+            Assert.False(view.InkEnabled);
+            device.Hide();
+            Assert.True(view.Visible);
+            Assert.Equal(SigToolESIDeviceGV.GemViewDisplayIdleAppearance.Default, view.IdleAppearance);
+            Assert.True(device.Display());
+            _registry.Set(RegistryValues.DeviceControl, "DisplayAppearance", "Regular");
+            device.Hide();
+            Assert.False(view.Visible || ConsoleOf(device).Visible);
             Terminate(device);
         }
 
