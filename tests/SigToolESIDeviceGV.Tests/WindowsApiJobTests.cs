@@ -266,10 +266,10 @@ namespace SigToolESIDeviceGV.Tests
                 key.SetValue(name, "rdp");
                 try
                 {
-                    WithEnv("SIGTOOL_CLIENT_ADDRESS", "10.20.30.40", () =>
+                    WithEnv("SIGTOOL_CLIENT_ADDRESS", "127.0.0.2", () =>
                     {
                         Assert.True(WTSSessionInfo.IsWTSSession);
-                        Assert.Equal("10.20.30.40", WTSSessionInfo.GetCurrentSessionClientAddress());
+                        Assert.Equal("127.0.0.2", WTSSessionInfo.GetCurrentSessionClientAddress());
                         Assert.Equal(Environment.UserName, WTSSessionInfo.GetCurrentSessionUserName());
                     });
                     WithEnv("SIGTOOL_CLIENT_ADDRESS", null, () => Assert.Equal("", WTSSessionInfo.GetCurrentSessionClientAddress()));
