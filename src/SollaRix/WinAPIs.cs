@@ -37,24 +37,18 @@ namespace SollaRix
 
         internal enum QUERY_DEVICE_CONFIG_FLAGS : uint
         {
-            QDC_ALL_PATHS = 0x00000001,
             QDC_ONLY_ACTIVE_PATHS = 0x00000002,
-            QDC_DATABASE_CURRENT = 0x00000004,
         }
 
         internal enum DISPLAYCONFIG_DEVICE_INFO_TYPE : uint
         {
-            DISPLAYCONFIG_DEVICE_INFO_GET_SOURCE_NAME = 1,
             DISPLAYCONFIG_DEVICE_INFO_GET_TARGET_NAME = 2,
-            DISPLAYCONFIG_DEVICE_INFO_GET_TARGET_PREFERRED_MODE = 3,
-            DISPLAYCONFIG_DEVICE_INFO_GET_ADAPTER_NAME = 4,
         }
 
         internal enum DISPLAYCONFIG_MODE_INFO_TYPE : uint
         {
             DISPLAYCONFIG_MODE_INFO_TYPE_SOURCE = 1,
             DISPLAYCONFIG_MODE_INFO_TYPE_TARGET = 2,
-            DISPLAYCONFIG_MODE_INFO_TYPE_DESKTOP_IMAGE = 3,
         }
 
         [StructLayout(LayoutKind.Sequential)]
@@ -183,14 +177,8 @@ namespace SollaRix
         internal enum DisplayDeviceStateFlags : int
         {
             AttachedToDesktop = 0x1,
-            MultiDriver = 0x2,
             PrimaryDevice = 0x4,
-            MirroringDriver = 0x8,
-            VGACompatible = 0x10,
-            Removable = 0x20,
-            ModesPruned = 0x8000000,
             Remote = 0x4000000,
-            Disconnect = 0x2000000,
         }
 
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
@@ -213,14 +201,10 @@ namespace SollaRix
         [Flags]
         internal enum DMFlags : int
         {
-            DM_ORIENTATION = 0x00000001,
             DM_POSITION = 0x00000020,
             DM_DISPLAYORIENTATION = 0x00000080,
-            DM_BITSPERPEL = 0x00040000,
             DM_PELSWIDTH = 0x00080000,
             DM_PELSHEIGHT = 0x00100000,
-            DM_DISPLAYFLAGS = 0x00200000,
-            DM_DISPLAYFREQUENCY = 0x00400000,
         }
 
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
@@ -263,13 +247,7 @@ namespace SollaRix
         [Flags]
         internal enum ChangeDisplaySettingsFlags : uint
         {
-            CDS_NONE = 0,
             CDS_UPDATEREGISTRY = 0x00000001,
-            CDS_TEST = 0x00000002,
-            CDS_FULLSCREEN = 0x00000004,
-            CDS_GLOBAL = 0x00000008,
-            CDS_SET_PRIMARY = 0x00000010,
-            CDS_RESET = 0x40000000,
             CDS_NORESET = 0x10000000,
         }
 
@@ -312,8 +290,6 @@ namespace SollaRix
 
         internal enum MonitorOptions : uint
         {
-            MONITOR_DEFAULTTONULL = 0x00000000,
-            MONITOR_DEFAULTTOPRIMARY = 0x00000001,
             MONITOR_DEFAULTTONEAREST = 0x00000002,
         }
 
@@ -339,10 +315,7 @@ namespace SollaRix
         [Flags]
         internal enum DiGetClassFlags : uint
         {
-            DIGCF_DEFAULT = 0x00000001,
             DIGCF_PRESENT = 0x00000002,
-            DIGCF_ALLCLASSES = 0x00000004,
-            DIGCF_PROFILE = 0x00000008,
             DIGCF_DEVICEINTERFACE = 0x00000010,
         }
 
@@ -393,23 +366,8 @@ namespace SollaRix
 
         internal enum WTS_INFO_CLASS
         {
-            WTSInitialProgram = 0,
-            WTSApplicationName = 1,
-            WTSWorkingDirectory = 2,
-            WTSOEMId = 3,
-            WTSSessionId = 4,
             WTSUserName = 5,
-            WTSWinStationName = 6,
-            WTSDomainName = 7,
-            WTSConnectState = 8,
-            WTSClientBuildNumber = 9,
-            WTSClientName = 10,
-            WTSClientDirectory = 11,
-            WTSClientProductId = 12,
-            WTSClientHardwareId = 13,
             WTSClientAddress = 14,
-            WTSClientDisplay = 15,
-            WTSClientProtocolType = 16,
         }
 
         [StructLayout(LayoutKind.Sequential)]
@@ -431,20 +389,6 @@ namespace SollaRix
 
         internal enum WF_INFO_CLASS
         {
-            WFVersion = 0,
-            WFInitialProgram = 1,
-            WFWorkingDirectory = 2,
-            WFOEMId = 3,
-            WFSessionId = 4,
-            WFUserName = 5,
-            WFWinStationName = 6,
-            WFDomainName = 7,
-            WFConnectState = 8,
-            WFClientBuildNumber = 9,
-            WFClientName = 10,
-            WFClientDirectory = 11,
-            WFClientProductId = 12,
-            WFClientHardwareId = 13,
             WFClientAddress = 14,
         }
 
@@ -479,21 +423,7 @@ namespace SollaRix
         internal enum TernaryRasterOperations : uint
         {
             SRCCOPY = 0x00CC0020,
-            SRCPAINT = 0x00EE0086,
-            SRCAND = 0x008800C6,
-            SRCINVERT = 0x00660046,
-            SRCERASE = 0x00440328,
-            NOTSRCCOPY = 0x00330008,
-            NOTSRCERASE = 0x001100A6,
-            MERGECOPY = 0x00C000CA,
-            MERGEPAINT = 0x00BB0226,
-            PATCOPY = 0x00F00021,
-            PATPAINT = 0x00FB0A09,
-            PATINVERT = 0x005A0049,
-            DSTINVERT = 0x00550009,
-            BLACKNESS = 0x00000042,
             WHITENESS = 0x00FF0062,
-            CAPTUREBLT = 0x40000000,
         }
 
         [StructLayout(LayoutKind.Sequential)]
