@@ -280,9 +280,9 @@ namespace SollaRix
 
             // String settings come back as the default only when empty; any non-empty registry
             // text is returned as is.
-            if (type.Equals(typeof(string)) && String.IsNullOrEmpty(strValue))
+            if (type.Equals(typeof(string)))
             {
-                value = defValue;
+                value = String.IsNullOrEmpty(strValue) ? defValue : strValue;
             }
             return value;
         }

@@ -56,6 +56,17 @@ namespace SigToolESIDeviceGV.Tests
         }
 
         [Fact]
+        public void StringSettingsAreTheRegistryTextElseTheDefaultWhenEmpty()
+        {
+            using (var reg = new RegistryValues().Set(RegistryValues.DeviceControl, "WCFServerPipeURL", "net.pipe://localhost/Mine"))
+            {
+                Assert.Equal("net.pipe://localhost/Mine", Settings.DeviceServerPipeURL);
+                reg.Set(RegistryValues.DeviceControl, "WCFServerPipeURL", "");
+                Assert.Equal("net.pipe://localhost/EvrinexService/GemViewDeviceService", Settings.DeviceServerPipeURL);
+            }
+        }
+
+        [Fact]
         public void HyperDriveKeySwitchesLaterReadsToTheOtherKey()
         {
             var path = typeof(Settings).GetField("REG_ESI_PATH", BindingFlags.NonPublic | BindingFlags.Static);
