@@ -72,8 +72,8 @@ namespace SollaRix
             bool bAdded = true;
             foreach (Rectangle r in m_DisplayBounds)
             {
-                Rectangle u = Rectangle.Union(rec, r);
-                if (u.Width > 2 || u.Height > 2)
+                Rectangle u = Rectangle.Intersect(rec, r);
+                if (u.Width > 2 && u.Height > 2)
                 {
                     bAdded = false;
                     log.Debug(string.Format("The bound '{0}' is ignored due to overlapped with existed bound '{1}'", rec, r));
@@ -85,7 +85,7 @@ namespace SollaRix
                 m_DisplayBounds.Add(rec);
                 log.Debug(string.Format("The bound '{0}' has been added.", rec));
             }
-            return true;
+            return bAdded;
         }
 
         //format: 
@@ -127,6 +127,7 @@ namespace SollaRix
                 try
                 {
                     DateTime timestamp = DateTime.Parse(strData_ary[1]);
+                    int bounds_index = Int32.Parse(strData_ary[2]);
                     string[] bounds_ary = strData_ary[3].Split('#');
                     TypeConverter boundConv = TypeDescriptor.GetConverter(typeof(Rectangle));
                     List<Rectangle> bounds = new List<Rectangle>();
@@ -136,7 +137,7 @@ namespace SollaRix
                     }
                     // The name is trimmed, so surrounding spaces do not survive a round trip.
                     m_DisplayName = strData_ary[0].Trim();
-                    m_Bounds_index = Int32.Parse(strData_ary[2]);
+                    m_Bounds_index = bounds_index;
                     m_TimeStamp = timestamp;
                     m_DisplayBounds = bounds;
                     bSucceed = true;

@@ -16,14 +16,16 @@ namespace SigToolESIDeviceGV.Tests
                 SelectBoundIndex = 1,
                 Timestamp = new DateTime(2026, 3, 4, 5, 6, 7),
             };
-            snapshot.AddDisplayBound(new Rectangle(0, 0, 1280, 1024));
-            snapshot.AddDisplayBound(new Rectangle(1280, 0, 1280, 800));
+            Assert.True(snapshot.AddDisplayBound(new Rectangle(0, 0, 1280, 1024)));
+            Assert.True(snapshot.AddDisplayBound(new Rectangle(1280, 0, 1280, 800)));
+            Assert.False(snapshot.AddDisplayBound(new Rectangle(1270, 10, 100, 100)));
 
             var copy = new DesktopSnapshot(snapshot.ToString(), 3);
 
             Assert.Equal(@"\\.\DISPLAY2", copy.SelectDisplayName);
             Assert.Equal(1, copy.SelectBoundIndex);
             Assert.Equal(snapshot.Timestamp, copy.Timestamp);
+            Assert.Equal(2, copy.DisplayBounds.Count);
             Assert.Equal(snapshot.DisplayBounds, copy.DisplayBounds);
             Assert.Equal(3, copy.RegistryIndex);
         }
@@ -35,6 +37,7 @@ namespace SigToolESIDeviceGV.Tests
 
             Assert.False(snapshot.ScanFromString("only|three|fields"));
             Assert.False(snapshot.ScanFromString("name|not a date|0|0, 0, 1, 1"));
+            Assert.False(snapshot.ScanFromString("name|" + DateTime.Now + "|x|0, 0, 1, 1"));
             Assert.Equal("kept", snapshot.SelectDisplayName);
             Assert.Equal(2, snapshot.SelectBoundIndex);
         }
