@@ -222,12 +222,21 @@ namespace SigToolESIDeviceGV
 
         public static bool IsGemViewPresented()
         {
-            return true;
+            return VC_GetGemViewDisplayInfo() != null;
         }        
 
         public static DisplayInfo VC_GetGemViewDisplayInfo()
         {
-            return null;
+            DisplayInfo GV = null;
+            try
+            {
+                GV = GetProxy().GetGemViewDisplayInfo(0);
+            }
+            catch (Exception ex)
+            {
+                log.Debug("  Exception:  " + ex.Message);
+            }
+            return GV;
         }
 
         private static Screen OverlappedArea(DisplayInfo GV)

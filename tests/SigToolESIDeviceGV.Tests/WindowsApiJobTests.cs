@@ -124,6 +124,22 @@ namespace SigToolESIDeviceGV.Tests
         }
 
         [Fact]
+        public void ARemoteSessionWithoutDisplayCheckingAsksTheUnreachableServiceAndFindsNoDevice()
+        {
+            using (new RegistryValues().SetEsi("DisplayCheck", "false")
+                .Set("Volatile Environment", "ViewClient_Protocol", "rdp", Registry.CurrentUser))
+            using (var access = new GemViewDeviceAccess())
+            {
+                WithEnv("SIGTOOL_CLIENT_ADDRESS", "127.0.0.1", () =>
+                {
+                    Assert.True(WTSSessionInfo.IsWTSSession);
+                    Assert.False(access.Present);
+                    Assert.False(new ESI2018().DetectDevice());
+                });
+            }
+        }
+
+        [Fact]
         public void DeviceAccessReportsTheGemViewMonitorAndBlanksIt()
         {
             using (var access = new GemViewDeviceAccess())
