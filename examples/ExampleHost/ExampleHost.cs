@@ -20,6 +20,7 @@ namespace ExampleHost
         private readonly string[] _signatures = new string[3];
         private readonly TextBox _document;
         private int _current;
+        private int _topLine;
 
         public ISigDevice Device { get; private set; }
 
@@ -139,10 +140,14 @@ namespace ExampleHost
                     return true;
                 case "SCROLLUP":
                 case "SCROLLDOWN":
-                    int line = _document.GetLineFromCharIndex(_document.GetCharIndexFromPosition(new System.Drawing.Point(1, 1)));
-                    int target = Math.Max(0, Math.Min(_document.Lines.Length - 1, line + (functionName == "SCROLLUP" ? -10 : 10)));
-                    _document.SelectionStart = _document.GetFirstCharIndexFromLine(target);
-                    _document.ScrollToCaret();
+                    // The caret goes to the last line, then back to the new top line, which the
+                    // text box then shows at its top.
+                    _topLine = Math.Max(0, Math.Min(_document.Lines.Length - 1, _topLine + (functionName == "SCROLLUP" ? -10 : 10)));
+                    foreach (int line in new[] { _document.Lines.Length - 1, _topLine })
+                    {
+                        _document.SelectionStart = _document.GetFirstCharIndexFromLine(line);
+                        _document.ScrollToCaret();
+                    }
                     return true;
             }
             return null;

@@ -315,6 +315,39 @@ namespace SigToolESIDeviceGV.Tests
         }
 
         [Fact]
+        public void TheExampleHostScrollsItsDocumentTenLinesEachWayUnderTheViewsButtons()
+        {
+            _registry.SetEsi("HostViewRefreshIntervalMS", "200");
+            var host = new ExampleHost.HostWindow();
+            _cleanup.Add(host);
+            Show(host, null);
+            Assert.True(host.Start());
+            var device = (ESIBase)host.Device;
+            GemViewTopView view = ConsoleOf(device)._GvForm;
+            PictureBox pb = Field<PictureBox>(view, "pb");
+            // The top pane's capture after each button, once the refresh timer has taken a new one.
+            Func<string, string> top = button =>
+            {
+                if (button != null)
+                    Click(view, button);
+                for (int i = 0; i < 2; i++)
+                {
+                    Image last = pb.Image;
+                    Pump(() => pb.Image != null && pb.Image != last, 3000);
+                }
+                using (var png = new MemoryStream())
+                {
+                    pb.Image.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+                    return Convert.ToBase64String(png.ToArray());
+                }
+            };
+            string line1 = top(null), line11 = top("btn_ScrollDown"), line21 = top("btn_ScrollDown"), back = top("btn_ScrollUp");
+            Assert.Equal(3, new[] { line1, line11, line21 }.Distinct().Count());
+            Assert.Equal(line11, back);
+            Terminate(device);
+        }
+
+        [Fact]
         public void ViewSettingsOfTheRegistryAreApplied()
         {
             _registry.SetEsi("SigningButtonSize", "Large").SetEsi("EnablePreviousNextButtons", "false")
