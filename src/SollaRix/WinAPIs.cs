@@ -47,7 +47,6 @@ namespace SollaRix
 
         internal enum DISPLAYCONFIG_MODE_INFO_TYPE : uint
         {
-            DISPLAYCONFIG_MODE_INFO_TYPE_SOURCE = 1,
             DISPLAYCONFIG_MODE_INFO_TYPE_TARGET = 2,
         }
 
@@ -254,13 +253,6 @@ namespace SollaRix
         internal enum DISP_CHANGE : int
         {
             Successful = 0,
-            Restart = 1,
-            Failed = -1,
-            BadMode = -2,
-            NotUpdated = -3,
-            BadFlags = -4,
-            BadParam = -5,
-            BadDualView = -6,
         }
 
         internal enum SystemMetric : int

@@ -1,8 +1,6 @@
 // SigPlus stand-in, drawing: the control's own display and the signature images, rendered with
-// System.Drawing. ImageFileFormat takes the codes of SigPlusImageFileFormat: 0-1 BMP (System.Drawing
-// writes no RLE), 2 one-bit BMP, 3/4 JPEG at quality 20/100, 5/6 TIFF uncompressed/LZW, 7 WMF,
-// 8 EMF, 9/10/11 black and white TIFF plain/inverted/CCITT4; a format System.Drawing can't write
-// fails.
+// System.Drawing. ImageFileFormat takes the codes of SigPlusImageFileFormat that the plug-in uses:
+// 1 BMP, 4 JPEG at quality 100, 11 black and white TIFF (CCITT4); any other code fails.
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
@@ -191,18 +189,13 @@ namespace AxSIGPLUSLib
         {
             switch (ImageFileFormat)
             {
-                case 0: case 1: image.Save(to, ImageFormat.Bmp); break;
-                case 2: using (Bitmap mono = OneBit(image, false)) mono.Save(to, ImageFormat.Bmp); break;
-                case 3: case 4: Save(image, to, "image/jpeg", Encoder.Quality, ImageFileFormat == 3 ? 20 : 100); break;
-                case 5: Save(image, to, "image/tiff", Encoder.Compression, (long)EncoderValue.CompressionNone); break;
-                case 6: Save(image, to, "image/tiff", Encoder.Compression, (long)EncoderValue.CompressionLZW); break;
-                case 7: image.Save(to, ImageFormat.Wmf); break;
-                case 8: image.Save(to, ImageFormat.Emf); break;
-                case 9: case 10: case 11:
+                case 1: image.Save(to, ImageFormat.Bmp); break;
+                case 4: Save(image, to, "image/jpeg", Encoder.Quality, 100); break;
+                case 11:
                     // libgdiplus writes no one-bit TIFF: the black and white copy goes out at full depth.
-                    using (Bitmap mono = OneBit(image, ImageFileFormat == 10))
+                    using (Bitmap mono = OneBit(image))
                     using (Bitmap flat = new Bitmap(mono))
-                        Save(flat, to, "image/tiff", Encoder.Compression, (long)(ImageFileFormat == 11 ? EncoderValue.CompressionCCITT4 : EncoderValue.CompressionNone));
+                        Save(flat, to, "image/tiff", Encoder.Compression, (long)EncoderValue.CompressionCCITT4);
                     break;
                 default: throw new NotSupportedException("Unknown ImageFileFormat " + ImageFileFormat);
             }
@@ -219,8 +212,8 @@ namespace AxSIGPLUSLib
             }
         }
 
-        /// <summary>A one-bit copy: light pixels white, dark ones black (swapped when inverted).</summary>
-        private static Bitmap OneBit(Bitmap image, bool invert)
+        /// <summary>A one-bit copy: light pixels white, dark ones black.</summary>
+        private static Bitmap OneBit(Bitmap image)
         {
             var mono = new Bitmap(image.Width, image.Height, PixelFormat.Format1bppIndexed);
             BitmapData bits = mono.LockBits(new Rectangle(Point.Empty, image.Size), ImageLockMode.WriteOnly, PixelFormat.Format1bppIndexed);
@@ -229,7 +222,7 @@ namespace AxSIGPLUSLib
             {
                 Array.Clear(row, 0, row.Length);
                 for (int x = 0; x < image.Width; x++)
-                    if ((image.GetPixel(x, y).GetBrightness() >= 0.5f) != invert)
+                    if (image.GetPixel(x, y).GetBrightness() >= 0.5f)
                         row[x >> 3] |= (byte)(0x80 >> (x & 7));
                 Marshal.Copy(row, 0, bits.Scan0 + y * bits.Stride, row.Length);
             }

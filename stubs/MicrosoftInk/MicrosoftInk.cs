@@ -16,7 +16,6 @@ namespace Microsoft.Ink
 
     public class InkCollectorStrokeEventArgs : EventArgs
     {
-        public Stroke Stroke { get; set; }
     }
 
     public class InkCollectorNewPacketsEventArgs : EventArgs

@@ -32,17 +32,14 @@
 
 #define EXPORT __attribute__((visibility("default")))
 
-/* GemViewAPIs.DeviceInfoIndex */
+/* GemViewAPIs.DeviceInfoIndex, the indexes GemView queries */
 enum {
     HW_GET_STATUS = 1,
     HW_GET_AXIS_X,
     HW_GET_AXIS_Y,
     HW_GET_PRESSURE,
     HW_GET_VENDOR,
-    HW_GET_PRODUCT,
-    HW_GET_DRV_VER,
-    HW_GET_VID_PID,
-    HW_GET_DEVICE_UID
+    HW_GET_PRODUCT
 };
 
 /* GemViewAPIs.DeviceStatus */
@@ -56,17 +53,12 @@ enum { NO_ENCRYPTION = 0, SM4 = 1, AES = 2 };
 #define DEFAULT_AXIS_MIN_Y 0
 #define DEFAULT_AXIS_MAX_Y 7422
 #define PRESSURE_MAX 1023
-#define VENDOR_PRODUCT_LENGTH 40
-#define DEVICE_UID_LENGTH 16
 #define TU_CENTIMETERS 2             /* axis units, as in the Wintab pkt.h the callers cite */
 #define WRITABLE_WIDTH_MM 217        /* a GemView 10's writable area, 217 x 136 mm */
 #define WRITABLE_HEIGHT_MM 136
 
 #define DRIVER_VENDOR "Evrinex"
 #define DRIVER_PRODUCT "GemView Pen"
-#define DRIVER_VERSION "1.0.0.0"
-#define DRIVER_VID 0x0543u           /* the HID pair of a GemView 10 */
-#define DRIVER_PID 0xE602u
 
 #define IDLE_POLL_US 1000            /* pause when no sample is waiting, so a polling caller idles */
 
@@ -85,12 +77,6 @@ typedef struct {
     int32_t Y;
     int32_t Press;
 } PACKET;
-
-/* GemViewAPIs.VID_PID */
-typedef struct {
-    uint32_t VID;
-    uint32_t PID;
-} VID_PID;
 
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 static int opened;                   /* the device is open */
@@ -149,20 +135,6 @@ EXPORT int getDeviceInfo(int index, void *buffer)
         return put_text(buffer, DRIVER_VENDOR);
     case HW_GET_PRODUCT:
         return put_text(buffer, DRIVER_PRODUCT);
-    case HW_GET_DRV_VER:
-        return put_text(buffer, DRIVER_VERSION);
-    case HW_GET_VID_PID: {
-        VID_PID id = { DRIVER_VID, DRIVER_PID };
-        memcpy(buffer, &id, sizeof id);
-        return (int)sizeof id;
-    }
-    case HW_GET_DEVICE_UID: {
-        static const unsigned char uid[DEVICE_UID_LENGTH] = {
-            0x47, 0x56, 0x31, 0x30, 0x00, 0x00, 0x05, 0x43,
-            0xe6, 0x02, 0x00, 0x00, 0x00, 0x00, 0x00, 0x01 };
-        memcpy(buffer, uid, sizeof uid);
-        return (int)sizeof uid;
-    }
     default:
         errno = EINVAL;
         return -1;

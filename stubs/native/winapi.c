@@ -59,7 +59,6 @@
 #define ERROR_INSUFFICIENT_BUFFER 122
 #define ERROR_NO_MORE_ITEMS 259
 #define ERROR_NOT_FOUND 1168
-#define ERROR_INVALID_WINDOW_HANDLE 1400
 #define ERROR_INVALID_USER_BUFFER 1784
 #define S_OK 0
 #define E_INVALIDARG ((int32_t)0x80070057)
@@ -112,7 +111,6 @@ _Static_assert(offsetof(DEVMODEA, dmBitsPerPel) == 104, "DEVMODE.dmBitsPerPel");
 #define DM_SPECVERSION 0x0401
 
 #define ENUM_CURRENT_SETTINGS (-1)
-#define ENUM_REGISTRY_SETTINGS (-2)
 #define EDD_GET_DEVICE_INTERFACE_NAME 0x00000001u
 
 #define DISPLAY_DEVICE_ATTACHED_TO_DESKTOP 0x00000001u
@@ -120,13 +118,10 @@ _Static_assert(offsetof(DEVMODEA, dmBitsPerPel) == 104, "DEVMODE.dmBitsPerPel");
 #define DISPLAY_DEVICE_ACTIVE 0x00000001u     /* monitors */
 #define DISPLAY_DEVICE_ATTACHED 0x00000002u   /* monitors */
 
-#define CDS_UPDATEREGISTRY 0x00000001u
-#define CDS_TEST 0x00000002u
 #define CDS_NORESET 0x10000000u
 #define DISP_CHANGE_SUCCESSFUL 0
 #define DISP_CHANGE_FAILED (-1)
 #define DISP_CHANGE_BADMODE (-2)
-#define DISP_CHANGE_BADFLAGS (-4)
 #define DISP_CHANGE_BADPARAM (-5)
 
 /* DISPLAYCONFIG_* */
@@ -149,24 +144,12 @@ typedef struct {
     uint32_t flags;
 } DISPLAYCONFIG_PATH_INFO;
 _Static_assert(sizeof(DISPLAYCONFIG_PATH_INFO) == 72, "DISPLAYCONFIG_PATH_INFO");
-typedef struct { uint32_t cx, cy; } DISPLAYCONFIG_2DREGION;
-typedef struct {
-    uint64_t pixelRate;
-    DISPLAYCONFIG_RATIONAL hSyncFreq, vSyncFreq;
-    DISPLAYCONFIG_2DREGION activeSize, totalSize;
-    uint32_t videoStandard, scanLineOrdering;
-} DISPLAYCONFIG_VIDEO_SIGNAL_INFO;
-typedef struct {
-    uint32_t width, height, pixelFormat;
-    POINT position;
-} DISPLAYCONFIG_SOURCE_MODE;
+/* the mode (a DISPLAYCONFIG_VIDEO_SIGNAL_INFO for a target) is left zero: the callers read only
+ * infoType, id and adapterId */
 typedef struct {
     uint32_t infoType, id;
     LUID adapterId;
-    union {
-        DISPLAYCONFIG_VIDEO_SIGNAL_INFO targetMode;
-        DISPLAYCONFIG_SOURCE_MODE sourceMode;
-    } mode;
+    uint64_t mode[6];
 } DISPLAYCONFIG_MODE_INFO;
 _Static_assert(sizeof(DISPLAYCONFIG_MODE_INFO) == 64, "DISPLAYCONFIG_MODE_INFO");
 _Static_assert(offsetof(DISPLAYCONFIG_MODE_INFO, mode) == 16, "DISPLAYCONFIG_MODE_INFO.mode");
@@ -186,24 +169,8 @@ typedef struct {
 } DISPLAYCONFIG_TARGET_DEVICE_NAME;
 _Static_assert(sizeof(DISPLAYCONFIG_TARGET_DEVICE_NAME) == 420, "DISPLAYCONFIG_TARGET_DEVICE_NAME");
 
-#define QDC_ALL_PATHS 0x1u
-#define QDC_ONLY_ACTIVE_PATHS 0x2u
-#define QDC_DATABASE_CURRENT 0x4u
-#define DISPLAYCONFIG_MODE_INFO_TYPE_SOURCE 1u
 #define DISPLAYCONFIG_MODE_INFO_TYPE_TARGET 2u
 #define DISPLAYCONFIG_DEVICE_INFO_GET_TARGET_NAME 2u
-#define DISPLAYCONFIG_OUTPUT_TECHNOLOGY_OTHER 0xFFFFFFFFu
-#define DISPLAYCONFIG_ROTATION_IDENTITY 1u
-#define DISPLAYCONFIG_SCALING_IDENTITY 1u
-#define DISPLAYCONFIG_SCANLINE_ORDERING_PROGRESSIVE 1u
-#define DISPLAYCONFIG_PIXELFORMAT_32BPP 4u
-#define DISPLAYCONFIG_VIDEO_STANDARD_OTHER 255u
-#define DISPLAYCONFIG_PATH_ACTIVE 0x1u
-#define DISPLAYCONFIG_SOURCE_IN_USE 0x1u
-#define DISPLAYCONFIG_TARGET_IN_USE 0x1u
-#define DISPLAYCONFIG_TOPOLOGY_INTERNAL 0x1u
-#define DISPLAYCONFIG_TOPOLOGY_EXTEND 0x4u
-#define FRIENDLY_NAME_FROM_EDID 0x1u
 #define ADAPTER_LUID_LOW 0x00005831u /* the one adapter that drives every X monitor */
 #define TARGET_ID_BASE 0x1100u       /* target id = TARGET_ID_BASE + monitor index */
 
@@ -220,15 +187,12 @@ _Static_assert(sizeof(SP_DEVICE_INTERFACE_DATA) == (sizeof(void *) == 8 ? 32 : 2
 #define DETAIL_PATH_OFFSET 4u
 #define DETAIL_CBSIZE (sizeof(void *) == 8 ? 8u : 5u)
 #define DETAIL_PATH_MAX 256u /* ByValTStr SizeConst of DeviceInterfaceDetailData */
-#define DIGCF_ALLCLASSES 0x00000004u
-#define DIGCF_DEVICEINTERFACE 0x00000010u
 #define SPINT_ACTIVE 0x00000001u
 #define INVALID_HANDLE_VALUE ((void *)(intptr_t)-1)
 
 static const GUID HID_GUID = { 0x4D1E55B2, 0xF16F, 0x11CF, { 0x88, 0xCB, 0x00, 0x11, 0x11, 0x00, 0x00, 0x30 } };
 
 /* wtsapi32 */
-#define WTS_CURRENT_SESSION (-1)
 #define WTSUserName 5
 #define WTSClientAddress 14
 #define AF_INET_WTS 2u
@@ -250,15 +214,12 @@ typedef struct {
 #define SM_CYSCREEN 1
 
 /* MonitorFromPoint, GetDpiForMonitor */
-#define MONITOR_DEFAULTTONULL 0u
-#define MONITOR_DEFAULTTOPRIMARY 1u
 #define MONITOR_DEFAULTTONEAREST 2u
 #define HMONITOR_BASE 0x10001u /* HMONITOR = HMONITOR_BASE + monitor index */
 #define MDT_RAW_DPI 2
 
 /* BitBlt raster operations */
 #define SRCCOPY 0x00CC0020u
-#define BLACKNESS 0x00000042u
 #define WHITENESS 0x00FF0062u
 #define CAPTUREBLT 0x40000000u
 #define NOMIRRORBITMAP 0x80000000u
@@ -505,9 +466,9 @@ EXPORT int EnumDisplaySettingsEx(const char *device, int32_t mode, DEVMODEA *dm,
     pthread_mutex_lock(&lock);
     int n = query_monitors(mon);
     int i = device == NULL ? (n > 0 ? 0 : -1) : monitor_by_name(device, n);
-    /* one mode, index 0, listed also for a detached display; the current (and stored) settings
-     * only of an attached one */
-    if (i >= 0 && (mode == 0 || ((mode == ENUM_CURRENT_SETTINGS || mode == ENUM_REGISTRY_SETTINGS) && !detached[i]))) {
+    /* one mode, index 0, listed also for a detached display; the current settings only of an
+     * attached one */
+    if (i >= 0 && (mode == 0 || (mode == ENUM_CURRENT_SETTINGS && !detached[i]))) {
         uint16_t size = dm->dmSize, extra = dm->dmDriverExtra;
         memset(dm, 0, size < sizeof *dm ? size : sizeof *dm);
         dm->dmSize = size;
@@ -531,9 +492,9 @@ EXPORT int32_t ChangeDisplaySettingsEx(const char *device, DEVMODEA *dm, void *h
 {
     Monitor mon[MAX_MONITORS];
     int32_t ret = DISP_CHANGE_SUCCESSFUL;
+    (void)hwnd;
+    (void)param;
 
-    if (hwnd != NULL || param != NULL)
-        return DISP_CHANGE_BADPARAM;
     pthread_mutex_lock(&lock);
     int n = query_monitors(mon);
     int i = device == NULL ? (n > 0 ? 0 : -1) : monitor_by_name(device, n);
@@ -546,10 +507,6 @@ EXPORT int32_t ChangeDisplaySettingsEx(const char *device, DEVMODEA *dm, void *h
                 detached[k] = pending[k] == PENDING_DETACH;
             pending[k] = PENDING_NONE;
         }
-    } else if (dm->dmSize < DEVMODE_MIN_SIZE) {
-        ret = DISP_CHANGE_BADMODE;
-    } else if ((flags & CDS_NORESET) && !(flags & CDS_UPDATEREGISTRY)) {
-        ret = DISP_CHANGE_BADFLAGS;
     } else {
         int has_size = (dm->dmFields & DM_PELSWIDTH) && (dm->dmFields & DM_PELSHEIGHT);
         int detach = has_size && dm->dmPelsWidth == 0 && dm->dmPelsHeight == 0;
@@ -559,8 +516,6 @@ EXPORT int32_t ChangeDisplaySettingsEx(const char *device, DEVMODEA *dm, void *h
                              || ((dm->dmFields & DM_PELSHEIGHT) && dm->dmPelsHeight != mon[i].h)
                              || ((dm->dmFields & DM_DISPLAYORIENTATION) && dm->dmDisplayOrientation != 0)))
             ret = DISP_CHANGE_BADMODE; /* the X monitor's own mode is the only one */
-        else if (flags & CDS_TEST)
-            ;
         else if (flags & CDS_NORESET)
             pending[i] = detach ? PENDING_DETACH : PENDING_ATTACH;
         else {
@@ -587,109 +542,63 @@ EXPORT int GetSystemMetrics(int index)
 /* Display configuration (user32)                                                               */
 /* ------------------------------------------------------------------------------------------ */
 
-/* The monitors on the paths of a query: the attached ones, or all with QDC_ALL_PATHS. Returns
- * their count and indexes, or -1 for flags that are not exactly one query type. */
-static int config_monitors(uint32_t flags, int n, int *which)
+/* The active paths (QDC_ONLY_ACTIVE_PATHS, the callers' only query): one for each attached monitor,
+ * with one target mode each. */
+static int active_monitors(int n)
 {
-    uint32_t type = flags & (QDC_ALL_PATHS | QDC_ONLY_ACTIVE_PATHS | QDC_DATABASE_CURRENT);
     int count = 0;
-    if (type != QDC_ALL_PATHS && type != QDC_ONLY_ACTIVE_PATHS && type != QDC_DATABASE_CURRENT)
-        return -1;
     for (int i = 0; i < n; i++)
-        if (type == QDC_ALL_PATHS || !detached[i])
-            which[count++] = i;
+        count += !detached[i];
     return count;
 }
 
 EXPORT int32_t GetDisplayConfigBufferSizes(uint32_t flags, uint32_t *num_paths, uint32_t *num_modes)
 {
     Monitor mon[MAX_MONITORS];
-    int which[MAX_MONITORS], active = 0;
-    int32_t ret = ERROR_SUCCESS;
+    (void)flags;
 
     if (num_paths == NULL || num_modes == NULL)
         return ERROR_INVALID_PARAMETER;
     pthread_mutex_lock(&lock);
-    int count = config_monitors(flags, query_monitors(mon), which);
-    if (count < 0) {
-        ret = ERROR_INVALID_PARAMETER;
-    } else {
-        for (int k = 0; k < count; k++)
-            active += !detached[which[k]];
-        *num_paths = (uint32_t)count;
-        *num_modes = (uint32_t)active * 2; /* a source and a target mode for each active path */
-    }
+    int count = active_monitors(query_monitors(mon));
+    *num_paths = (uint32_t)count;
+    *num_modes = (uint32_t)count;
     pthread_mutex_unlock(&lock);
-    return ret;
+    return ERROR_SUCCESS;
 }
 
+/* The paths are left zero (the callers read none of them); each attached monitor gets a target
+ * mode naming it by adapter and target id. */
 EXPORT int32_t QueryDisplayConfig(uint32_t flags, uint32_t *num_paths, DISPLAYCONFIG_PATH_INFO *paths,
                                   uint32_t *num_modes, DISPLAYCONFIG_MODE_INFO *modes, uint32_t *topology)
 {
     Monitor mon[MAX_MONITORS];
-    int which[MAX_MONITORS];
     int32_t ret = ERROR_SUCCESS;
+    (void)flags;
+    (void)topology;
 
     if (num_paths == NULL || paths == NULL || num_modes == NULL || modes == NULL)
         return ERROR_INVALID_PARAMETER;
-    if ((flags & QDC_DATABASE_CURRENT) ? topology == NULL : topology != NULL)
-        return ERROR_INVALID_PARAMETER;
     pthread_mutex_lock(&lock);
-    int count = config_monitors(flags, query_monitors(mon), which);
-    int active = 0;
-    for (int k = 0; k < count; k++)
-        active += !detached[which[k]];
-    if (count < 0) {
-        ret = ERROR_INVALID_PARAMETER;
-    } else if (*num_paths < (uint32_t)count || *num_modes < (uint32_t)active * 2) {
+    int n = query_monitors(mon);
+    int count = active_monitors(n);
+    if (*num_paths < (uint32_t)count || *num_modes < (uint32_t)count) {
         ret = ERROR_INSUFFICIENT_BUFFER;
     } else {
         LUID adapter = { ADAPTER_LUID_LOW, 0 };
         uint32_t m = 0;
-        for (int k = 0; k < count; k++) {
-            int i = which[k];
-            int on = !detached[i];
-            DISPLAYCONFIG_PATH_INFO *p = &paths[k];
-            memset(p, 0, sizeof *p);
-            p->sourceInfo.adapterId = adapter;
-            p->sourceInfo.id = (uint32_t)i;
-            p->sourceInfo.modeInfoIdx = on ? m : 0xFFFFFFFFu;
-            p->sourceInfo.statusFlags = on ? DISPLAYCONFIG_SOURCE_IN_USE : 0;
-            p->targetInfo.adapterId = adapter;
-            p->targetInfo.id = TARGET_ID_BASE + (uint32_t)i;
-            p->targetInfo.modeInfoIdx = on ? m + 1 : 0xFFFFFFFFu;
-            p->targetInfo.outputTechnology = DISPLAYCONFIG_OUTPUT_TECHNOLOGY_OTHER;
-            p->targetInfo.rotation = DISPLAYCONFIG_ROTATION_IDENTITY;
-            p->targetInfo.scaling = DISPLAYCONFIG_SCALING_IDENTITY;
-            p->targetInfo.scanLineOrdering = DISPLAYCONFIG_SCANLINE_ORDERING_PROGRESSIVE;
-            p->targetInfo.targetAvailable = TRUE;
-            p->targetInfo.statusFlags = on ? DISPLAYCONFIG_TARGET_IN_USE : 0;
-            p->flags = on ? DISPLAYCONFIG_PATH_ACTIVE : 0;
-            if (!on)
+        memset(paths, 0, (size_t)count * sizeof *paths);
+        for (int i = 0; i < n; i++) {
+            if (detached[i])
                 continue;
-            DISPLAYCONFIG_MODE_INFO *src = &modes[m++], *tgt = &modes[m++];
-            memset(src, 0, sizeof *src);
-            src->infoType = DISPLAYCONFIG_MODE_INFO_TYPE_SOURCE;
-            src->id = (uint32_t)i;
-            src->adapterId = adapter;
-            src->mode.sourceMode.width = (uint32_t)mon[i].w;
-            src->mode.sourceMode.height = (uint32_t)mon[i].h;
-            src->mode.sourceMode.pixelFormat = DISPLAYCONFIG_PIXELFORMAT_32BPP;
-            src->mode.sourceMode.position.x = mon[i].x;
-            src->mode.sourceMode.position.y = mon[i].y;
+            DISPLAYCONFIG_MODE_INFO *tgt = &modes[m++];
             memset(tgt, 0, sizeof *tgt);
             tgt->infoType = DISPLAYCONFIG_MODE_INFO_TYPE_TARGET;
             tgt->id = TARGET_ID_BASE + (uint32_t)i;
             tgt->adapterId = adapter;
-            tgt->mode.targetMode.activeSize.cx = tgt->mode.targetMode.totalSize.cx = (uint32_t)mon[i].w;
-            tgt->mode.targetMode.activeSize.cy = tgt->mode.targetMode.totalSize.cy = (uint32_t)mon[i].h;
-            tgt->mode.targetMode.videoStandard = DISPLAYCONFIG_VIDEO_STANDARD_OTHER;
-            tgt->mode.targetMode.scanLineOrdering = DISPLAYCONFIG_SCANLINE_ORDERING_PROGRESSIVE;
         }
         *num_paths = (uint32_t)count;
         *num_modes = m;
-        if (topology != NULL)
-            *topology = active > 1 ? DISPLAYCONFIG_TOPOLOGY_EXTEND : DISPLAYCONFIG_TOPOLOGY_INTERNAL;
     }
     pthread_mutex_unlock(&lock);
     return ret;
@@ -713,11 +622,7 @@ EXPORT int32_t DisplayConfigGetDeviceInfo(DISPLAYCONFIG_TARGET_DEVICE_NAME *info
         && info->header.id >= TARGET_ID_BASE && i < (uint32_t)n) {
         char path[128];
         monitor_device_path(&mon[i], (int)i, path, sizeof path);
-        info->flags = FRIENDLY_NAME_FROM_EDID;
-        info->outputTechnology = DISPLAYCONFIG_OUTPUT_TECHNOLOGY_OTHER;
-        info->edidManufactureId = 0;
-        info->edidProductCodeId = 0;
-        info->connectorInstance = i;
+        /* the names only: the callers read no other field */
         to_utf16(info->monitorFriendlyDeviceName, 64, mon[i].name);
         to_utf16(info->monitorDevicePath, 128, path);
         ret = ERROR_SUCCESS;
@@ -741,8 +646,6 @@ EXPORT void *MonitorFromPoint(POINT pt, uint32_t flags)
     for (int i = 0; i < n && found < 0; i++)
         if (!detached[i] && pt.x >= mon[i].x && pt.x < mon[i].x + mon[i].w && pt.y >= mon[i].y && pt.y < mon[i].y + mon[i].h)
             found = i;
-    if (found < 0 && flags == MONITOR_DEFAULTTOPRIMARY && n > 0)
-        found = 0;
     if (found < 0 && flags == MONITOR_DEFAULTTONEAREST) {
         for (int i = 0; i < n; i++) {
             if (detached[i])
@@ -793,7 +696,7 @@ typedef struct Obj {
     int x, y, w, h;
     /* window DC */
     unsigned long window;
-    /* memory DC: the selected bitmap (NULL: the stock one) */
+    /* memory DC: the selected bitmap (NULL: none) */
     struct Obj *selected;
     /* bitmap */
     void *gp;              /* GpBitmap* */
@@ -805,7 +708,6 @@ typedef struct Obj {
 } Obj;
 
 static Obj *objects;
-static Obj stock_bitmap = { .kind = OBJ_BITMAP, .handle = &stock_bitmap, .w = 1, .h = 1 }; /* a memory DC's first bitmap */
 
 static Obj *new_obj(int kind)
 {
@@ -822,8 +724,6 @@ static Obj *new_obj(int kind)
 /* The object of this library that handle h is, or NULL; h itself is never dereferenced. */
 static Obj *find_obj(const void *h)
 {
-    if (h == &stock_bitmap)
-        return &stock_bitmap;
     for (Obj *o = objects; o != NULL; o = o->next)
         if (o->handle == h)
             return o;
@@ -867,24 +767,16 @@ EXPORT void *SetupDiGetClassDevs(const GUID *class_guid, const char *enumerator,
 {
     (void)enumerator;
     (void)parent;
-    if (class_guid == NULL && !(flags & DIGCF_ALLCLASSES)) {
-        errno = ERROR_INVALID_PARAMETER;
-        return INVALID_HANDLE_VALUE;
-    }
+    (void)flags;
     pthread_mutex_lock(&lock);
     Obj *set = new_obj(OBJ_DEVINFO);
     if (set != NULL) {
-        set->hid = (flags & DIGCF_ALLCLASSES) || memcmp(class_guid, &HID_GUID, sizeof HID_GUID) == 0;
+        set->hid = memcmp(class_guid, &HID_GUID, sizeof HID_GUID) == 0;
         const char *list = getenv("SIGTOOL_HID_DEVICES");
         char *copy = set->hid && list != NULL ? strdup(list) : NULL;
         char *save = NULL;
         for (char *tok = copy != NULL ? strtok_r(copy, ";", &save) : NULL; tok != NULL; tok = strtok_r(NULL, ";", &save)) {
-            while (*tok == ' ' || *tok == '\t')
-                tok++;
-            size_t len = strlen(tok);
-            while (len > 0 && (tok[len - 1] == ' ' || tok[len - 1] == '\t' || tok[len - 1] == '\r' || tok[len - 1] == '\n'))
-                tok[--len] = '\0';
-            if (len == 0 || len >= DETAIL_PATH_MAX)
+            if (strlen(tok) >= DETAIL_PATH_MAX)
                 continue;
             char **grown = realloc(set->paths, (size_t)(set->npaths + 1) * sizeof *grown);
             if (grown == NULL)
@@ -1000,20 +892,14 @@ static void *wts_alloc(size_t size)
 
 EXPORT int WTSQuerySessionInformation(void *server, int32_t session, int32_t info_class, void **buffer, uint32_t *bytes)
 {
+    (void)server;  /* the callers ask only about the current session of this server */
+    (void)session;
     if (buffer == NULL || bytes == NULL) {
         errno = ERROR_INVALID_PARAMETER;
         return FALSE;
     }
     *buffer = NULL;
     *bytes = 0;
-    if (server != NULL) {
-        errno = ERROR_INVALID_HANDLE;
-        return FALSE;
-    }
-    if (session != WTS_CURRENT_SESSION) {
-        errno = ERROR_INVALID_PARAMETER;
-        return FALSE;
-    }
     if (info_class == WTSUserName) {
         struct passwd pw, *result = NULL;
         char buf[1024];
@@ -1088,17 +974,11 @@ EXPORT void mouse_event(uint32_t flags, int32_t dx, int32_t dy, uint32_t data, u
         pthread_mutex_unlock(&lock);
         return;
     }
-    if (flags & MOUSEEVENTF_MOVE) {
-        if (flags & MOUSEEVENTF_ABSOLUTE) {
-            /* 0..65535 spans the primary display; larger values go on past it */
-            if (query_monitors(mon) > 0) {
-                long x = mon[0].x + ((long)dx * mon[0].w + 32768) / 65536;
-                long y = mon[0].y + ((long)dy * mon[0].h + 32768) / 65536;
-                XTestFakeMotionEvent(d, -1, (int)x, (int)y, CurrentTime);
-            }
-        } else {
-            XTestFakeRelativeMotionEvent(d, dx, dy, CurrentTime);
-        }
+    if ((flags & MOUSEEVENTF_MOVE) && (flags & MOUSEEVENTF_ABSOLUTE) && query_monitors(mon) > 0) {
+        /* 0..65535 spans the primary display; larger values go on past it */
+        long x = mon[0].x + ((long)dx * mon[0].w + 32768) / 65536;
+        long y = mon[0].y + ((long)dy * mon[0].h + 32768) / 65536;
+        XTestFakeMotionEvent(d, -1, (int)x, (int)y, CurrentTime);
     }
     if (flags & MOUSEEVENTF_LEFTDOWN)
         XTestFakeButtonEvent(d, 1, True, CurrentTime);
@@ -1174,26 +1054,9 @@ static int bitmap_pixels(Obj *bmp, int x, int y, int w, int h, uint32_t *buf, in
     return TRUE;
 }
 
-static int mask_shift(unsigned long mask)
-{
-    int s = 0;
-    while (mask != 0 && !(mask & 1)) {
-        mask >>= 1;
-        s++;
-    }
-    return s;
-}
-
-static unsigned mask_value(unsigned long pixel, unsigned long mask)
-{
-    if (mask == 0)
-        return 0;
-    unsigned long top = mask >> mask_shift(mask);
-    return (unsigned)(((pixel & mask) >> mask_shift(mask)) * 255 / top);
-}
-
 /* Reads the screen's pixels of the root-window rectangle x, y, w, h into buf (row length w),
- * where it lies within the clip rectangle; the rest stays as it is. */
+ * where it lies within the clip rectangle; the rest stays as it is. Only the 24-bit visual of the
+ * X server here (32 bits a pixel, 0xRRGGBB) is read; any other leaves buf as it is. */
 static void read_screen(int x, int y, int w, int h, int cx, int cy, int cw, int ch, uint32_t *buf)
 {
     Display *d = x_display();
@@ -1213,19 +1076,11 @@ static void read_screen(int x, int y, int w, int h, int cx, int cy, int cw, int 
         return;
     int direct = img->bits_per_pixel == 32 && img->red_mask == 0xFF0000 && img->green_mask == 0xFF00
                  && img->blue_mask == 0xFF && img->byte_order == LSBFirst;
-    for (int row = 0; row < y1 - y0; row++) {
+    for (int row = 0; direct && row < y1 - y0; row++) {
         uint32_t *out = buf + (size_t)(y0 - y + row) * w + (x0 - x);
-        if (direct) {
-            const uint32_t *in = (const uint32_t *)(img->data + (ptrdiff_t)row * img->bytes_per_line);
-            for (int col = 0; col < x1 - x0; col++)
-                out[col] = 0xFF000000u | (in[col] & 0xFFFFFFu);
-        } else {
-            for (int col = 0; col < x1 - x0; col++) {
-                unsigned long p = XGetPixel(img, col, row);
-                out[col] = 0xFF000000u | mask_value(p, img->red_mask) << 16 | mask_value(p, img->green_mask) << 8
-                           | mask_value(p, img->blue_mask);
-            }
-        }
+        const uint32_t *in = (const uint32_t *)(img->data + (ptrdiff_t)row * img->bytes_per_line);
+        for (int col = 0; col < x1 - x0; col++)
+            out[col] = 0xFF000000u | (in[col] & 0xFFFFFFu);
     }
     XDestroyImage(img);
 }
@@ -1325,12 +1180,6 @@ EXPORT void *CreateDC(const char *driver, const char *device, const char *output
             dc->w = mon[i].w;
             dc->h = mon[i].h;
         }
-    } else if (n > 0 && name != NULL && device == NULL && strcasecmp(name, "DISPLAY") == 0) {
-        Display *d = x_display();
-        if ((dc = new_obj(OBJ_DC_SCREEN)) != NULL) {
-            dc->w = DisplayWidth(d, DefaultScreen(d));
-            dc->h = DisplayHeight(d, DefaultScreen(d));
-        }
     }
     pthread_mutex_unlock(&lock);
     return dc;
@@ -1374,14 +1223,14 @@ EXPORT void *SelectObject(void *hdc, void *object)
     pthread_mutex_lock(&lock);
     Obj *dc = find_kind(hdc, OBJ_DC_MEMORY);
     Obj *bmp = find_kind(object, OBJ_BITMAP);
-    if (dc != NULL && bmp != NULL && (bmp == &stock_bitmap || bmp->dc == NULL || bmp->dc == dc)) {
-        Obj *old = dc->selected != NULL ? dc->selected : &stock_bitmap;
-        if (old != &stock_bitmap)
+    if (dc != NULL && bmp != NULL && (bmp->dc == NULL || bmp->dc == dc)) {
+        Obj *old = dc->selected;
+        if (old != NULL) {
             old->dc = NULL;
-        dc->selected = bmp == &stock_bitmap ? NULL : bmp;
-        if (bmp != &stock_bitmap)
-            bmp->dc = dc;
-        previous = (void *)old->handle;
+            previous = (void *)old->handle;
+        }
+        dc->selected = bmp;
+        bmp->dc = dc;
     }
     pthread_mutex_unlock(&lock);
     return previous;
@@ -1392,7 +1241,7 @@ EXPORT int BitBlt(void *hdc_dest, int32_t x, int32_t y, int32_t w, int32_t h, vo
 {
     int ok = FALSE;
     rop &= ~(CAPTUREBLT | NOMIRRORBITMAP);
-    if (w < 0 || h < 0 || (rop != SRCCOPY && rop != WHITENESS && rop != BLACKNESS))
+    if (w < 0 || h < 0 || (rop != SRCCOPY && rop != WHITENESS))
         return FALSE;
     pthread_mutex_lock(&lock);
     Obj *dst = find_kind(hdc_dest, OBJ_DC_MEMORY);
@@ -1412,7 +1261,7 @@ EXPORT int BitBlt(void *hdc_dest, int32_t x, int32_t y, int32_t w, int32_t h, vo
                     ok = read_dc(src, xs + (x0 - x), ys + (y0 - y), cw, ch, buf);
                 } else {
                     for (size_t k = 0; k < (size_t)cw * ch; k++)
-                        buf[k] = rop == WHITENESS ? 0xFFFFFFFFu : 0xFF000000u;
+                        buf[k] = 0xFFFFFFFFu; /* WHITENESS */
                     ok = TRUE;
                 }
                 ok = ok && bitmap_pixels(bmp, x0, y0, cw, ch, buf, TRUE);
@@ -1444,9 +1293,7 @@ EXPORT int DeleteObject(void *object)
     int ok = FALSE;
     pthread_mutex_lock(&lock);
     Obj *bmp = find_kind(object, OBJ_BITMAP);
-    if (bmp == &stock_bitmap) {
-        ok = TRUE;
-    } else if (bmp != NULL && bmp->dc == NULL) {
+    if (bmp != NULL && bmp->dc == NULL) {
         if (bmp->gp != NULL)
             gdip_dispose_image(bmp->gp);
         free_obj(bmp);
