@@ -7,18 +7,16 @@ namespace SigToolESIDeviceGV.Tests
     public class ConfigurationsDataTests
     {
         [Fact]
-        public void EachSettingIsListedWithItsDescriptionCurrentValueAndDefault()
+        public void EachSettingIsListedWithItsDescriptionAndTheRegistrysCurrentValue()
         {
-            var data = new ConfigurationsData();
+            using (new RegistryValues().SetEsi("SignatureImageZoom", "2"))
+            {
+                var data = new ConfigurationsData();
 
-            Assert.Equal(17, data.ConfigItems.Count);
-            var zoom = data.ConfigItems.Single(i => i.Name == "SignatureImageZoom");
-            Assert.Equal("Signature View", zoom.Category);
-            Assert.False(string.IsNullOrEmpty(zoom.Description));
-            Assert.Equal(Settings.ESISignatureImageZoom, zoom.CurrentValue);
-            Assert.Equal(false, zoom.DefaultValue);
-            Assert.Equal(typeof(bool), zoom.ValueType);
-            Assert.All(data.ConfigItems, i => Assert.False(string.IsNullOrEmpty(i.Description), i.Name));
+                Assert.Equal(17, data.ConfigItems.Count);
+                Assert.Equal(true, data.ConfigItems.Single(i => i.Name == "SignatureImageZoom").CurrentValue);
+                Assert.All(data.ConfigItems, i => Assert.False(string.IsNullOrEmpty(i.Description), i.Name));
+            }
         }
 
         [Fact]

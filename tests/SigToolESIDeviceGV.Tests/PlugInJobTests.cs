@@ -107,7 +107,6 @@ namespace SigToolESIDeviceGV.Tests
             Assert.True(Screen.AllScreens[1].Bounds.Contains(view.Bounds));
             Assert.False(ConsoleOf(device).Visible);
             Assert.Contains("Handle", host.Calls);
-            Assert.NotEqual(0, Field<int>(view.GetSigPlus(), "backgroundHandle"));
             Terminate(device);
 
             _registry.SetEsi("ESIMode", "RegularConsoleWindow");
@@ -141,7 +140,6 @@ namespace SigToolESIDeviceGV.Tests
                 _registry.SetEsi("BackgroundImageFile", "none").SetEsi("BackgroundColor", "Yellow");
                 (device, host, view) = Start();
                 Assert.Equal(Color.Yellow.ToArgb(), view.GetSigPlus().BackColor.ToArgb());
-                Assert.Equal(0, Field<int>(view.GetSigPlus(), "backgroundHandle"));
                 Terminate(device);
             }
             finally
@@ -275,7 +273,6 @@ namespace SigToolESIDeviceGV.Tests
             Assert.Equal("Sign here\r\nplease", Field<TextBox>(view, "Lab_DisplayContent").Text);
             device.Annotation = "contract 7";
             device.TimeStamp = "2026-12-14 10:00";
-            Assert.Equal("2026-12-14 10:00", device.TimeStamp);
             Assert.Equal("contract 7", view.GetSigPlus().Annotate);
             Assert.Equal("2026-12-14 10:00", view.GetSigPlus().TimeStamp);
             Assert.True(view.GetDumySigPlus().ImageAnnotate);

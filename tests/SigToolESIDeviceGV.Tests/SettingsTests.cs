@@ -111,7 +111,6 @@ namespace SigToolESIDeviceGV.Tests
                 Assert.True(DeviceControl.GemViewPenEnable4PenControl);
                 reg.Set(RegistryValues.DeviceControl, "PenEnableMode", "SigningOnly");
                 Assert.False(DeviceControl.GemViewPenEnable4PenControl);
-                DeviceControl.GemViewPenEnable4PenControl = true;
             }
         }
 

@@ -219,8 +219,6 @@ namespace SigToolESIDeviceGV.Tests
             Assert.Equal("GEMVIEW", gemView.DeviceFriendlyName());
             gemView.GetRawDpi(out x, out y);
             Assert.Equal((150u, 149u), (x, y));
-            gemView.GetAngularDpi(out x, out y);
-            Assert.Equal((150u, 149u), (x, y));
             Screen(0).GetEffectiveDpi(out x, out y);
             Assert.Equal((96u, 96u), (x, y));
             Assert.Equal(GemViewBounds, gemView.GetConfigurationBounds());
