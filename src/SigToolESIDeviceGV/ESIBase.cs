@@ -94,26 +94,44 @@ namespace SigToolESIDeviceGV
                 {
                     if (mConsoleForm != null)
                     {
-                        // Turns the tablet off before the GemView form that hosts the control is
-                        // closed and disposed.
-                        AxSIGPLUSLib.AxSigPlus sigPlus = GetSigPlus();
-                        if (sigPlus != null)
+                        // Runs on the thread that owns the forms, waiting for it, as Windows' Close
+                        // does when called from another thread (the Terminate thread); Mono's Close
+                        // would only post the close and return while that thread still paints.
+                        MethodInvoker closeForms = () =>
                         {
-                            sigPlus.TabletState = 0;
-                        }
+                            // Turns the tablet off before the GemView form that hosts the control
+                            // is closed and disposed.
+                            AxSIGPLUSLib.AxSigPlus sigPlus = GetSigPlus();
+                            if (sigPlus != null)
+                            {
+                                sigPlus.TabletState = 0;
+                            }
 
-                        //Terminate the ink collector 
-                        if (mConsoleForm._GvForm != null)
+                            //Terminate the ink collector 
+                            if (mConsoleForm._GvForm != null)
+                            {
+                                // The GemView form is closed before its owning console form, and
+                                // the field is nulled so GetSigPlus finds no control afterwards.
+                                mConsoleForm._GvForm.Close();
+                                mConsoleForm._GvForm.Dispose();
+                                mConsoleForm._GvForm = null;
+                            }
+
+                            mConsoleForm.Close();
+                            mConsoleForm.Dispose();
+                        };
+                        // A console kept hidden (NoConsoleWindow) has no window, so no thread to
+                        // run on; the GemView form, made on the same thread, then stands for it.
+                        Control owner = mConsoleForm.IsHandleCreated ? mConsoleForm
+                                                                     : (Control)mConsoleForm._GvForm;
+                        if (owner != null && owner.InvokeRequired)
                         {
-                            // The GemView form is closed before its owning console form, and the
-                            // field is nulled so GetSigPlus finds no control afterwards.
-                            mConsoleForm._GvForm.Close();
-                            mConsoleForm._GvForm.Dispose();
-                            mConsoleForm._GvForm = null;
+                            owner.Invoke(closeForms);
                         }
-
-                        mConsoleForm.Close();
-                        mConsoleForm.Dispose();
+                        else
+                        {
+                            closeForms();
+                        }
                         mConsoleForm = null;
                     }
 
@@ -1050,7 +1068,8 @@ namespace SigToolESIDeviceGV
         /// <summary>
         /// Returns at once. Disposal runs on its own thread after waiting up to 5000 ms for the
         /// drawing lock, so it does not cut into a redraw or device check; if the lock is not
-        /// obtained in time, nothing is disposed.
+        /// obtained in time, nothing is disposed. The forms are closed on their own thread, which
+        /// it waits for.
         /// </summary>
         internal void Terminate()
         {

@@ -112,7 +112,10 @@ namespace AxSIGPLUSLib
         protected override void Dispose(bool disposing)
         {
             if (disposing)
+            {
                 background?.Dispose();
+                background = null;
+            }
             base.Dispose(disposing);
         }
 

@@ -14,7 +14,9 @@ namespace SigToolESIDeviceGV.Tests
     /// <summary>Plays the host application: records every call the device makes into it.</summary>
     public class RecordingHost
     {
-        public readonly List<string> Calls = new List<string>();
+        private readonly List<string> _calls = new List<string>();
+        /// <summary>A snapshot: the redraw threads record calls while a test reads them.</summary>
+        public string[] Calls { get { lock (_calls) return _calls.ToArray(); } }
         public bool Next = true, Prev = false;
         public readonly Form Window = new Form { Text = "host document", BackColor = Color.Lime, StartPosition = FormStartPosition.Manual, Location = new Point(50, 50), Size = new Size(400, 300) };
         private readonly int _handle;
@@ -25,18 +27,19 @@ namespace SigToolESIDeviceGV.Tests
             _handle = Window.Handle.ToInt32();
         }
 
-        public int BaseESignatureWindowHandle { get { Calls.Add("Handle"); return _handle; } }
+        public int BaseESignatureWindowHandle { get { Record("Handle"); return _handle; } }
+        private void Record(string call) { lock (_calls) _calls.Add(call); }
         public bool NextEnabled => Next;
         public bool PreviousEnabled => Prev;
-        public void ClosingDisplay(bool saveData) => Calls.Add("ClosingDisplay");
-        public void NewDataNotification() => Calls.Add("NewDataNotification");
-        public void PreviousSignature() => Calls.Add("PreviousSignature");
-        public void NextSignature() => Calls.Add("NextSignature");
-        public void ClearCurrent() => Calls.Add("ClearCurrent");
+        public void ClosingDisplay(bool saveData) => Record("ClosingDisplay");
+        public void NewDataNotification() => Record("NewDataNotification");
+        public void PreviousSignature() => Record("PreviousSignature");
+        public void NextSignature() => Record("NextSignature");
+        public void ClearCurrent() => Record("ClearCurrent");
 
         public object DoCommand(string functionName, object attachment1, object attachment2, object attachment3)
         {
-            Calls.Add(functionName);
+            Record(functionName);
             return functionName == "SUPPORTSSCROLLING" || functionName.StartsWith("SCROLL") ? (object)true : null;
         }
     }
