@@ -28,6 +28,11 @@ namespace SigToolESIDeviceGV
         /// </summary>
         private const int ACTIVELY_SIGN_CHECKING_MS = 300;
         private const int HOSTVIEW_DRAW_DELAY_MS = 100;
+        /// <summary>
+        /// How long the Terminate thread waits for the drawing lock, and then for the forms'
+        /// thread to close the forms.
+        /// </summary>
+        private const int TERMINATE_WAIT_MS = 5000;
 
         /// <summary>
         /// Static, so the point-count baseline is shared by every instance in the process, not kept
@@ -97,36 +102,52 @@ namespace SigToolESIDeviceGV
                         // Runs on the thread that owns the forms, waiting for it, as Windows' Close
                         // does when called from another thread (the Terminate thread); Mono's Close
                         // would only post the close and return while that thread still paints.
+                        // The block works from its own copy of the console, since it may run after
+                        // the field below has been cleared.
+                        SigningConsole consoleForm = mConsoleForm;
                         MethodInvoker closeForms = () =>
                         {
                             // Turns the tablet off before the GemView form that hosts the control
                             // is closed and disposed.
-                            AxSIGPLUSLib.AxSigPlus sigPlus = GetSigPlus();
+                            AxSIGPLUSLib.AxSigPlus sigPlus = consoleForm._GvForm?.GetSigPlus();
                             if (sigPlus != null)
                             {
                                 sigPlus.TabletState = 0;
                             }
 
                             //Terminate the ink collector 
-                            if (mConsoleForm._GvForm != null)
+                            if (consoleForm._GvForm != null)
                             {
                                 // The GemView form is closed before its owning console form, and
                                 // the field is nulled so GetSigPlus finds no control afterwards.
-                                mConsoleForm._GvForm.Close();
-                                mConsoleForm._GvForm.Dispose();
-                                mConsoleForm._GvForm = null;
+                                consoleForm._GvForm.Close();
+                                consoleForm._GvForm.Dispose();
+                                consoleForm._GvForm = null;
                             }
 
-                            mConsoleForm.Close();
-                            mConsoleForm.Dispose();
+                            consoleForm.Close();
+                            consoleForm.Dispose();
                         };
                         // A console kept hidden (NoConsoleWindow) has no window, so no thread to
                         // run on; the GemView form, made on the same thread, then stands for it.
-                        Control owner = mConsoleForm.IsHandleCreated ? mConsoleForm
-                                                                     : (Control)mConsoleForm._GvForm;
+                        Control owner = consoleForm.IsHandleCreated ? consoleForm
+                                                                    : (Control)consoleForm._GvForm;
                         if (owner != null && owner.InvokeRequired)
                         {
-                            owner.Invoke(closeForms);
+                            // The wait is bounded: when the host has already ended its message
+                            // loop (it may close its window right after Terminate), Mono neither
+                            // runs the posted block nor fails it, and an endless wait would keep
+                            // this foreground thread, and so the process, alive. After the wait the
+                            // temp images are removed and pen control handed back all the same.
+                            IAsyncResult closing = owner.BeginInvoke(closeForms);
+                            if (closing.AsyncWaitHandle.WaitOne(TERMINATE_WAIT_MS))
+                            {
+                                owner.EndInvoke(closing);
+                            }
+                            else
+                            {
+                                log.Error($"The forms' thread did not close the forms in {TERMINATE_WAIT_MS} MS. Going on.");
+                            }
                         }
                         else
                         {
@@ -1069,14 +1090,14 @@ namespace SigToolESIDeviceGV
         /// Returns at once. Disposal runs on its own thread after waiting up to 5000 ms for the
         /// drawing lock, so it does not cut into a redraw or device check; if the lock is not
         /// obtained in time, nothing is disposed. The forms are closed on their own thread, which
-        /// it waits for.
+        /// it waits for as long again at most.
         /// </summary>
         internal void Terminate()
         {
             Thread terminateThread;
 
             bool bReqired = false;
-            int msWait = 5000;
+            int msWait = TERMINATE_WAIT_MS;
 
             terminateThread = new Thread(() =>
             {
