@@ -781,9 +781,13 @@ namespace SigToolESIDeviceGV
             {
                 // draw and set the "default" image - heart monitor
                 IntPtr handle = IntPtr.Zero;
-                // The bitmap is handed over as a GDI handle narrowed to Int32 for the OCX call.
-                handle = this.DrawDefaultBackgroundBitmap(SollaRix.Settings.ESISignViewSize.Width,
-                                                            SollaRix.Settings.ESISignViewSize.Height).GetHbitmap();
+                // The bitmap is handed over as a GDI handle narrowed to Int32 for the OCX call. The
+                // handle is a copy, so the drawn bitmap is released once it is made.
+                using (Bitmap defaultBackground = this.DrawDefaultBackgroundBitmap(SollaRix.Settings.ESISignViewSize.Width,
+                                                            SollaRix.Settings.ESISignViewSize.Height))
+                {
+                    handle = defaultBackground.GetHbitmap();
+                }
 
                 gvSigPlus.SetEnableColor(1);
                 gvSigPlus.SetBackgroundHandle(handle.ToInt32(), 1);

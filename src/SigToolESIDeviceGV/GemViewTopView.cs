@@ -1344,7 +1344,7 @@ namespace SigToolESIDeviceGV
             {
                 // In console mode the host scrolls and redraws. Otherwise subscribers receive
                 // PageScrollUp.
-                var ret = GetConsole.ESIHost.CallHostDoCommand("SCROLLUP");
+                var ret = GetConsole.ESIHost?.CallHostDoCommand("SCROLLUP");
                 try
                 {
                     if ((bool)ret)
@@ -1367,7 +1367,7 @@ namespace SigToolESIDeviceGV
             {
                 // In console mode the host scrolls and redraws. Otherwise subscribers receive
                 // PageScrollDown.
-                var ret = GetConsole.ESIHost.CallHostDoCommand("SCROLLDOWN");
+                var ret = GetConsole.ESIHost?.CallHostDoCommand("SCROLLDOWN");
                 try
                 {
                     if ((bool)ret)
@@ -1528,7 +1528,10 @@ namespace SigToolESIDeviceGV
             this.Invoke(new MethodInvoker(() =>
             {
                 // Drawn directly on the control's window, so the next repaint erases it.
-                ControlPaint.DrawFocusRectangle(Graphics.FromHwnd(this.axSigPlus.Handle), axSigPlus.ClientRectangle);
+                using (Graphics g = Graphics.FromHwnd(this.axSigPlus.Handle))
+                {
+                    ControlPaint.DrawFocusRectangle(g, axSigPlus.ClientRectangle);
+                }
                 this.Panel_SigPlus.Focus();
             }
             ));

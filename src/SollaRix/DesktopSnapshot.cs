@@ -128,7 +128,7 @@ namespace SollaRix
                 {
                     DateTime timestamp = DateTime.Parse(strData_ary[1]);
                     int bounds_index = Int32.Parse(strData_ary[2]);
-                    string[] bounds_ary = strData_ary[3].Split('#');
+                    string[] bounds_ary = strData_ary[3].Split(new[] { '#' }, StringSplitOptions.RemoveEmptyEntries);
                     TypeConverter boundConv = TypeDescriptor.GetConverter(typeof(Rectangle));
                     List<Rectangle> bounds = new List<Rectangle>();
                     for (int i = 0; i < bounds_ary.Length; i++)
@@ -415,7 +415,7 @@ namespace SollaRix
                 double x = BezierValue(t, _startPoint.X, _firstControlPoint.X, _secondControlPoint.X, _endPoint.X);
                 double y = BezierValue(t, _startPoint.Y, _firstControlPoint.Y, _secondControlPoint.Y, _endPoint.Y);
 
-                double width = Math.Min(_startWidth + t * t * t * delta, 1);
+                double width = Math.Max(_startWidth + t * t * t * delta, 1);
                 
                 DrawCurveSegment(ref g, ref pen, (float)x, (float)y, (float)width);
                 log.Debug(String.Format("step: {0}/{1}; x: {2}; y: {3}", i, steps, x, y));

@@ -53,8 +53,14 @@ namespace SollaRix
                 displayDevice.cb = Marshal.SizeOf(displayDevice);
                 _devMode.dmSize = (short)Marshal.SizeOf(_devMode);
 
-                bRet = WinAPIs.EnumDisplayDevices(slectedDisplayName, 0, ref displayDevice, 0);
-                if (!bRet) { log.Debug(string.Format("Failed calling EnumDisplayDevices('{0}', ...)", slectedDisplayName)); }
+                // The adapter is looked up by its name among all adapters; passing the name to
+                // EnumDisplayDevices would return its monitor instead.
+                bRet = false;
+                for (uint i = 0; !bRet && WinAPIs.EnumDisplayDevices(null, i, ref displayDevice, 0); i++)
+                {
+                    bRet = string.Equals(displayDevice.DeviceName, slectedDisplayName, StringComparison.OrdinalIgnoreCase);
+                }
+                if (!bRet) { log.Debug(string.Format("EnumDisplayDevices lists no display '{0}'", slectedDisplayName)); }
 
                 if (bRet) { bRet = WinAPIs.EnumDisplaySettingsEx(slectedDisplayName, WinAPIs.ENUM_CURRENT_SETTINGS, ref _devMode, 0); }
                 // On failure nothing is changed, so the previous display's information stays in
@@ -367,7 +373,7 @@ namespace SollaRix
 
                     foreach (System.Windows.Forms.Screen s in System.Windows.Forms.Screen.AllScreens)
                     {
-                        if ((_dState & DisplayState.AttachedToDesktop) == 0)
+                        if ((_dState & DisplayState.AttachedToDesktop) == 0 && _dName.Equals(s.DeviceName, StringComparison.OrdinalIgnoreCase))
                         {
                             _dState |= DisplayState.AttachedToDesktop;
                             log.Error(string.Format(""));
@@ -441,9 +447,9 @@ namespace SollaRix
                 {
                     while (_bThreadTargetDisplayChangedRunning)
                     {
+                        EventWaitHandle eventDisplayChanged = null;
                         try
                         {
-                            EventWaitHandle eventDisplayChanged = null;
                             EventWaitHandleAccessRule rule = new EventWaitHandleAccessRule(                               new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null),                                  EventWaitHandleRights.Modify | EventWaitHandleRights.Synchronize,                                   AccessControlType.Allow);                            
                             var securitySettings = new EventWaitHandleSecurity();                            
                             securitySettings.AddAccessRule(rule);                            
@@ -486,6 +492,10 @@ namespace SollaRix
                                     // this loop to see the cleared flag.
                                     if (eventDisplayChanged.WaitOne(DISPLAYCHANGED_EVENT_IDLE_MS))
                                     {
+                                        // The event is manual-reset, so it stays signalled until
+                                        // reset here, before the update and the handlers run; a
+                                        // signal set while they run is handled on the next wait.
+                                        eventDisplayChanged.Reset();
                                         // The name is re-read from Settings on each signal,
                                         // because the signaller changes the setting and then sets
                                         // the event.
@@ -495,9 +505,6 @@ namespace SollaRix
                                         // Handlers run on this worker thread, not on a UI thread.
                                         if (null != GemViewDisplayChangedEvent)
                                             GemViewDisplayChangedEvent(this, Settings.GemViewDisplayName);
-                                        // The event is manual-reset, so it stays signalled until
-                                        // reset here, after the update and the handlers have run.
-                                        eventDisplayChanged.Reset();
                                     }
                                 }
                             }
@@ -506,12 +513,19 @@ namespace SollaRix
                         {
                             log.Debug(string.Format("Failed to Open WaitHandle. Msg: {0}", e.Message));
                         }
+                        finally
+                        {
+                            eventDisplayChanged?.Dispose();
+                        }
                         Thread.Sleep(DISPLAYCHANGED_EVENT_IDLE_MS);
                     }
                 });
                 // The flag must be true before Start; otherwise the thread sees false at once and
                 // exits.
                 _bThreadTargetDisplayChangedRunning = true;
+                // A background thread, so a caller that never stops it does not keep the process
+                // alive.
+                _ThreadTargetDisplayChanged.IsBackground = true;
                 _ThreadTargetDisplayChanged.Start();
                 isStarted = true;
             }

@@ -58,6 +58,7 @@ namespace SollaRix
                         0, 0,
                          (WinAPIs.TernaryRasterOperations)(WinAPIs.TernaryRasterOperations.WHITENESS));
                 targetGfx.ReleaseHdc(targetHdc);
+                targetHdc = IntPtr.Zero;
                 targetGfx.Dispose();
                 bmp.Dispose();
                 bmpbak.Dispose();

@@ -779,10 +779,8 @@ namespace SollaRix
                     DateTime time = DateTime.Now;
                     Slot.Timestamp = time;
                     // update the registry
-                    _SetRegisteryValue(RegistryKeyLocalMachine64View, DisplayConfigureRegistrykeyPath,
+                    bRet = _SetRegisteryValue(RegistryKeyLocalMachine64View, DisplayConfigureRegistrykeyPath,
                         String.Format("{0}{1}", REG_DISPLAYNAME, Slot.RegistryIndex), Slot.ToString(), true);
-
-                    bRet = true;
 
 
                 }
@@ -790,9 +788,6 @@ namespace SollaRix
                 {
                     log.Error(String.Format("Failed to access registry. Msg: {0}", e.Message));
                 }
-                // Any slot that was found counts as success, even when the registry write above
-                // threw.
-                bRet = true;
             }
             return bRet;
         }

@@ -25,7 +25,7 @@ namespace SollaRix
         private System.Windows.Forms.Button BT_AUTOFIRE_SET;
         private System.Windows.Forms.Button BT_AUTOFIRE_RESET;
         private System.Windows.Forms.ListBox LB_Info;
-        private System.Windows.Forms.RadioButton RB_SHOWPOINTS;
+        private System.Windows.Forms.CheckBox RB_SHOWPOINTS;
 
         public SigPlusView()
         {
@@ -141,7 +141,7 @@ namespace SollaRix
             this.NUD_MASK = new System.Windows.Forms.NumericUpDown();
             this.LB_Info = new System.Windows.Forms.ListBox();
             this.axSigPlus = new AxSIGPLUSLib.AxSigPlus();
-            this.RB_SHOWPOINTS = new System.Windows.Forms.RadioButton();
+            this.RB_SHOWPOINTS = new System.Windows.Forms.CheckBox();
             this.TLP.SuspendLayout();
             this.TLP_BUTTONS.SuspendLayout();
             this.GB_EVENTMASK.SuspendLayout();

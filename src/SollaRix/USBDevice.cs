@@ -92,9 +92,8 @@ namespace SollaRix
                     for (int nDeviceIndex = 0; WinAPIs.SetupDiEnumDeviceInterfaces(hInfoSet, IntPtr.Zero, ref gHid, (uint)nDeviceIndex, ref oInterface); ++nDeviceIndex)
                     {
                         string sMatchingDevicePath = GetDevicePath(hInfoSet, ref oInterface);
-                        // A null path throws here; the catch logs it and the scan stops with
-                        // whatever result was reached so far.
-                        if (sMatchingDevicePath.IndexOf(sDeviceInterface, StringComparison.OrdinalIgnoreCase) >= 0)
+                        // An interface whose path cannot be read is skipped.
+                        if (sMatchingDevicePath != null && sMatchingDevicePath.IndexOf(sDeviceInterface, StringComparison.OrdinalIgnoreCase) >= 0)
                         {
                             bResult = true;
                             break;

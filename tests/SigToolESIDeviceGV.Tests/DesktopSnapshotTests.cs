@@ -41,5 +41,28 @@ namespace SigToolESIDeviceGV.Tests
             Assert.Equal("kept", snapshot.SelectDisplayName);
             Assert.Equal(2, snapshot.SelectBoundIndex);
         }
+
+        [Fact]
+        public void CurveDotsAreDrawnAtTheirWidthOfThree()
+        {
+            var points = new Points4Bezier();
+            Assert.Null(points.AddPoint(new PenData(10, 20, 0)));
+            Assert.Null(points.AddPoint(new PenData(40, 20, 0)));
+            Bezier curve = points.AddPoint(new PenData(70, 20, 0));
+
+            using (var bmp = new Bitmap(80, 40))
+            {
+                using (Graphics g = Graphics.FromImage(bmp))
+                {
+                    g.Clear(Color.White);
+                    curve.DrawCurve(g, Pens.Black);
+                }
+                // The curve runs from x = 10 to 40 on y = 20; dots of width 3 cover the rows 19
+                // to 21 along it.
+                Assert.True(bmp.GetPixel(20, 19).GetBrightness() < 0.5f);
+                Assert.True(bmp.GetPixel(20, 21).GetBrightness() < 0.5f);
+                Assert.True(bmp.GetPixel(50, 20).GetBrightness() > 0.5f);
+            }
+        }
     }
 }

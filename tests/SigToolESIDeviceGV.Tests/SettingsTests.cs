@@ -114,16 +114,16 @@ namespace SigToolESIDeviceGV.Tests
             }
         }
 
-        private static readonly string Snapshots = @"SOFTWARE\Evrinex Systems, Inc.\GemView\DisplaySnapShots\" + System.Environment.UserName;
+        internal static readonly string Snapshots = @"SOFTWARE\Evrinex Systems, Inc.\GemView\DisplaySnapShots\" + System.Environment.UserName;
 
-        private static string Snapshot(string name, int index, System.DateTime time, params Rectangle[] bounds)
+        internal static string Snapshot(string name, int index, System.DateTime time, params Rectangle[] bounds)
         {
             var snapshot = new DesktopSnapshot { SelectDisplayName = name, SelectBoundIndex = index, Timestamp = time };
             snapshot.DisplayBounds.AddRange(bounds);
             return snapshot.ToString();
         }
 
-        private static RegistryValues EmptySlots()
+        internal static RegistryValues EmptySlots()
         {
             var reg = new RegistryValues().Set(Snapshots, "DisplayNameTimestamp", null);
             for (int i = 0; i < 10; i++)

@@ -81,6 +81,12 @@ namespace SigToolESIDeviceGV.Tests
                 var list = Get<ListBox>("LB_Info");
                 var mask = Get<NumericUpDown>("NUD_MASK");
                 var items = new Func<List<string>>(() => list.Items.Cast<string>().ToList());
+                var showPoints = Get<Control>("RB_SHOWPOINTS");
+                void ToggleShowPoints()
+                {
+                    Point box = showPoints.PointToScreen(new Point(6, showPoints.Height / 2));
+                    Xdotool($"mousemove {box.X} {box.Y} click 1", null);
+                }
 
                 Click("BT_START");
                 Assert.Equal(1, ax.TabletState);
@@ -95,7 +101,7 @@ namespace SigToolESIDeviceGV.Tests
                 Assert.Equal(0x05, ax.GetEventEnableMask());
 
                 Click("BT_START");
-                Get<RadioButton>("RB_SHOWPOINTS").Checked = true;
+                ToggleShowPoints();
                 Stroke(ax, () => items().Any(i => i.StartsWith("PenUp")), new Point(50, 50), new Point(150, 80), new Point(250, 120), new Point(350, 90));
                 int n = ax.GetNumPointsForStroke(0), span = ax.GetPointTValue(0, (short)(n - 1)) - ax.GetPointTValue(0, 0);
                 Assert.Equal(4, n);
@@ -108,6 +114,10 @@ namespace SigToolESIDeviceGV.Tests
                 Point onList = list.PointToScreen(new Point(20, 10));
                 Xdotool($"mousemove {onList.X} {onList.Y} click --repeat 2 --delay 80 1", () => list.Items.Count == 0);
                 Assert.Empty(items());
+
+                ToggleShowPoints();
+                Stroke(ax, () => items().Any(i => i.StartsWith("PenUp")), new Point(60, 200), new Point(200, 220));
+                Assert.DoesNotContain(items(), i => i.StartsWith("PenPoint") || i.StartsWith("  X:"));
 
                 Click("BT_STOP");
                 Assert.Equal(0, ax.TabletState);

@@ -82,27 +82,42 @@ namespace SigToolESIDeviceGV.Tests
         }
 
         [Fact]
-        public void TheDisplayChangedEventIsRaisedWhenTheNamedEventIsSetAndAFailedLookupKeepsTheDisplay()
+        public void TheDisplayChangedEventAppliesTheSelectedAdapterAndAFailedLookupKeepsTheDisplay()
         {
             var display = new GemViewDisplay();
             using (var signal = new EventWaitHandle(false, EventResetMode.ManualReset, @"Global\EvrinexTabletDisplayChanged"))
-            using (var raised = new ManualResetEventSlim())
+            using (var raised = new AutoResetEvent(false))
             {
                 display.GemViewDisplayChangedEvent += (sender, name) => raised.Set();
                 Assert.True(display.StartDisplayChangingEvent());
                 try
                 {
+                    // The worker does not keep the process alive when nobody stops it.
+                    Assert.True(((Thread)typeof(GemViewDisplay).GetField("_ThreadTargetDisplayChanged",
+                        System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(display)).IsBackground);
                     signal.Set();
-                    Assert.True(raised.Wait(5000));
+                    Assert.True(raised.WaitOne(5000));
+                    // No display is configured: the empty name is not found and the GemView stays.
+                    Assert.Equal("Display 1", display.Name);
+                    Assert.Equal(GemViewBounds, display.Bounds);
+
+                    // The primary is selected next, as soon as the first signal has been handled.
+                    var desktop = new[] { new Rectangle(0, 0, 1280, 1024), GemViewBounds };
+                    using (SettingsTests.EmptySlots().Set(SettingsTests.Snapshots, "DisplayNameTimestamp", DateTime.Now.ToString())
+                        .Set(SettingsTests.Snapshots, "DisplayName0", SettingsTests.Snapshot(@"\\.\DISPLAY1", 0, DateTime.Now, desktop)))
+                    {
+                        signal.Set();
+                        Assert.True(raised.WaitOne(5000));
+                    }
                 }
                 finally
                 {
                     display.StopDisplayChangingEvent();
                 }
             }
-            // No display is configured: the empty name is not found and the GemView stays.
-            Assert.Equal("Display 1", display.Name);
-            Assert.Equal(GemViewBounds, display.Bounds);
+            Assert.Equal("Display 0", display.Name);
+            Assert.Equal(new Rectangle(0, 0, 1280, 1024), display.Bounds);
+            Assert.Equal(DisplayState.AttachedToDesktop | DisplayState.PrimaryDevice, display.State);
         }
 
         [Fact]
