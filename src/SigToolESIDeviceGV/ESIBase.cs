@@ -211,7 +211,7 @@ namespace SigToolESIDeviceGV
             return null;
         }
 
-        private AxSIGPLUSLib.AxSigPlus GetDumpSigPlus()
+        private AxSIGPLUSLib.AxSigPlus GetDumySigPlus()
         {
             if (mConsoleForm != null &&
                 mConsoleForm._GvForm != null)
@@ -330,14 +330,14 @@ namespace SigToolESIDeviceGV
         private bool Setup(object signatureHost)
         {
             AxSIGPLUSLib.AxSigPlus sigPlus = null;  // the primary one that our system previously rely on
-            AxSIGPLUSLib.AxSigPlus dumpSigPlus = null;
+            AxSIGPLUSLib.AxSigPlus dumySigPlus = null;
 
             // Stored first: Initialize uses a non-null host as the marker that setup has already
             // run.
             mHost = signatureHost;
 
             sigPlus = GetSigPlus();
-            dumpSigPlus = GetDumpSigPlus();
+            dumySigPlus = GetDumySigPlus();
 
             log.Debug($"{GetType().Namespace} version: {GetType().Assembly.GetName().Version.ToString()}");
             if (!SigPlusInitialize(sigPlus))
@@ -345,7 +345,7 @@ namespace SigToolESIDeviceGV
                 log.Error($"  Failed to initialize SigPlus (primary)");
             }
 
-            if (!SigPlusInitialize(dumpSigPlus))
+            if (!SigPlusInitialize(dumySigPlus))
             {
                 log.Error($"  Failed to initialize dumy SigPlus");
             }
@@ -1273,15 +1273,15 @@ namespace SigToolESIDeviceGV
             {
                 log.Debug("START (set)");
                 AxSIGPLUSLib.AxSigPlus sigPlus = mConsoleForm._GvForm.GetSigPlus();
-                AxSIGPLUSLib.AxSigPlus dumpSigPlus = mConsoleForm._GvForm.GetDumySigPlus();
+                AxSIGPLUSLib.AxSigPlus dumySigPlus = mConsoleForm._GvForm.GetDumySigPlus();
 
                 sigPlus.DisplayAnnotate = true;
                 sigPlus.ImageAnnotate = true;
                 sigPlus.Annotate = value;
 
-                dumpSigPlus.DisplayAnnotate = true;
-                dumpSigPlus.ImageAnnotate = true;
-                dumpSigPlus.Annotate = value;
+                dumySigPlus.DisplayAnnotate = true;
+                dumySigPlus.ImageAnnotate = true;
+                dumySigPlus.Annotate = value;
                 log.Debug("END (set)");
             }
         }
