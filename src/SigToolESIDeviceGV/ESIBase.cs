@@ -163,7 +163,7 @@ namespace SigToolESIDeviceGV
                 var dir = new DirectoryInfo(System.IO.Path.GetTempPath());
                 // Matches the names GetImage builds ("esi" plus a timestamp, .jpg or .bmp) in the
                 // same temp folder. Any other file there with these patterns is removed too.
-                var tempImages = dir.GetFiles("esi*.jpg").Concat(dir.GetFiles("esi*.bmp"));
+                var tempImages = dir.GetFiles(ESIDefaults.ImageFilePattern).Concat(dir.GetFiles("esi*.bmp"));
                 foreach (var fileInfo in tempImages)
                 {
                     log.Debug("    Removing " + fileInfo.Name);
@@ -301,7 +301,7 @@ namespace SigToolESIDeviceGV
             {
                 try
                 {
-                    sigPlus.SetLCDType(-1);
+                    sigPlus.SetLCDType(SigPlusOCXParameters.LCDType);
                     // Picks the tablet type from the OCX version string before the tablet is
                     // switched on.
                     SetOCXTabletType(sigPlus);
@@ -926,18 +926,18 @@ namespace SigToolESIDeviceGV
             string imagePath;
             if (SollaRix.Settings.ESISignatureImage_BMP)
             {
-                imagePath = string.Format("{0}esi{1}.{2}",
+                imagePath = string.Format(ESIDefaults.ImageFilePath,
                                     Path.GetTempPath(),
-                                    System.DateTime.Now.ToString("yyyyMMdd_HHmmss_fff"),
+                                    System.DateTime.Now.ToString(ESIDefaults.DateTimeformat),
                                     "bmp");
 
                 bSaved = mConsoleForm.SaveImage(imagePath, imageXSize, imageYSize, SigPlusImageFileFormat.BMPUncompressed);
             }
             else
             {
-                imagePath = string.Format("{0}esi{1}.{2}",
+                imagePath = string.Format(ESIDefaults.ImageFilePath,
                                     Path.GetTempPath(),
-                                    System.DateTime.Now.ToString("yyyyMMdd_HHmmss_fff"),
+                                    System.DateTime.Now.ToString(ESIDefaults.DateTimeformat),
                                     "jpg");
 
                 bSaved = mConsoleForm.SaveImage(imagePath, imageXSize, imageYSize, SigPlusImageFileFormat.JPG100);

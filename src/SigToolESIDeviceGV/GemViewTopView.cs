@@ -313,7 +313,7 @@ namespace SigToolESIDeviceGV
             axSigPlus.PenUp += new System.EventHandler(this.axSigPlus_PenUp);
 
 
-            axSigPlus.SetLCDType(-1);//default thelcd type will be set to the tablet type.
+            axSigPlus.SetLCDType(SigPlusOCXParameters.LCDType);//default thelcd type will be set to the tablet type.
             log.Info("GemViewTopView Setting OCX TabletType");
 
             ESIBase.SetOCXTabletType(axSigPlus);
@@ -328,7 +328,7 @@ namespace SigToolESIDeviceGV
             #region Setup Dumy OCX
             log.Info("GemViewTopView Setttig Dumy OCX LCDType and TabletType");
 
-            axSigPlus_Dumy.SetLCDType(-1);//default thelcd type will be set to the tablet type.
+            axSigPlus_Dumy.SetLCDType(SigPlusOCXParameters.LCDType);//default thelcd type will be set to the tablet type.
             ESIBase.SetOCXTabletType(axSigPlus_Dumy);
 
             log.Info("GemViewTopView setting Dumy OCX State ON and OFF");
@@ -386,7 +386,7 @@ namespace SigToolESIDeviceGV
             mStrokeIndex = 0;
             axSigPlus.PenUp += new System.EventHandler(this.axSigPlus_PenUp);
 
-            axSigPlus_Dumy.SetLCDType(-1);//default thelcd type will be set to the tablet type.
+            axSigPlus_Dumy.SetLCDType(SigPlusOCXParameters.LCDType);//default thelcd type will be set to the tablet type.
             ESIBase.SetOCXTabletType(axSigPlus_Dumy);
             axSigPlus_Dumy.TabletState = 1;
             axSigPlus_Dumy.TabletState = 0;
@@ -526,13 +526,13 @@ namespace SigToolESIDeviceGV
                 mStrokeIndex = 0;
 
                 axSigPlus.ClearTablet();
-                axSigPlus.KeyString = "0000000000000000";
+                axSigPlus.KeyString = SigPlusOCXParameters.DefaultKeyString;
                 axSigPlus.EncryptionMode = 0;//un-encrypted
 
                 // Both controls are cleared so the dummy control cannot render strokes from the
                 // previous signature.
                 axSigPlus_Dumy.ClearTablet();
-                axSigPlus_Dumy.KeyString = "0000000000000000";
+                axSigPlus_Dumy.KeyString = SigPlusOCXParameters.DefaultKeyString;
                 axSigPlus_Dumy.EncryptionMode = 0;//un-encrypted
                 // The annotation is set again after clearing, from the current display text.
                 axSigPlus.Annotate = mText;
@@ -718,7 +718,7 @@ namespace SigToolESIDeviceGV
             }
             // Every export ends by resetting the live control's key and encryption mode, leaving
             // it in the same state InkClear and SetSigData leave.
-            axSigPlus.KeyString = "0000000000000000";
+            axSigPlus.KeyString = SigPlusOCXParameters.DefaultKeyString;
             axSigPlus.EncryptionMode = 0;//un-encrypted
 
             return str;
@@ -737,7 +737,7 @@ namespace SigToolESIDeviceGV
             {
                 case SigDataTypeEnum.RawSigData:
                     axSigPlus.ClearTablet();
-                    axSigPlus.KeyString = "0000000000000000";
+                    axSigPlus.KeyString = SigPlusOCXParameters.DefaultKeyString;
                     axSigPlus.EncryptionMode = 0; //Clear Tablet Does not clear the encryption mode. It leaves sigstring encrypting while resetting sigstring. 
                     axSigPlus.SigCompressionMode = 0;
                     // Order matters: the tablet is cleared and its encryption reset first, then
@@ -750,7 +750,7 @@ namespace SigToolESIDeviceGV
 
 
                     axSigPlus_Dumy.ClearTablet();
-                    axSigPlus_Dumy.KeyString = "0000000000000000";
+                    axSigPlus_Dumy.KeyString = SigPlusOCXParameters.DefaultKeyString;
                     axSigPlus_Dumy.EncryptionMode = 0;
                     axSigPlus_Dumy.SigCompressionMode = 0;
                     axSigPlus_Dumy.SigString = data;
@@ -761,7 +761,7 @@ namespace SigToolESIDeviceGV
 
                 case SigDataTypeEnum.SigDataLocation:
                     axSigPlus.ClearTablet();
-                    axSigPlus.KeyString = "0000000000000000";
+                    axSigPlus.KeyString = SigPlusOCXParameters.DefaultKeyString;
                     axSigPlus.EncryptionMode = 0;
                     // When importing from a file, the key and encryption mode are set before
                     // ImportSigFile, which is the reverse of the raw-string case.
@@ -770,7 +770,7 @@ namespace SigToolESIDeviceGV
                     axSigPlus.ImportSigFile(data);
 
                     axSigPlus_Dumy.ClearTablet();
-                    axSigPlus_Dumy.KeyString = "0000000000000000";
+                    axSigPlus_Dumy.KeyString = SigPlusOCXParameters.DefaultKeyString;
                     axSigPlus_Dumy.EncryptionMode = 0;
                     axSigPlus_Dumy.SetKey(ref documentHash);
                     axSigPlus_Dumy.EncryptionMode = 2; //force Evrinex.SigPlus into 128-bit encryption.
@@ -787,7 +787,7 @@ namespace SigToolESIDeviceGV
             if (nTabletState == 1)
                 axSigPlus.TabletState = 1; //to ON state
 
-            axSigPlus.KeyString = "0000000000000000";
+            axSigPlus.KeyString = SigPlusOCXParameters.DefaultKeyString;
             axSigPlus.EncryptionMode = 0;
             axSigPlus.SigCompressionMode = 0;
 
@@ -1117,7 +1117,7 @@ namespace SigToolESIDeviceGV
             // Columns are: left margin, display content (half the signing width), signing area,
             // right margin. For a panel 1504 wide and a signing width of 500, that gives 250 and
             // 500, with 754 left over and split as 377 per margin.
-            float l = SigningViewSize.Width * 0.5f;
+            float l = SigningViewSize.Width * ESIDefaults.DisplayContestWidth_OCXViewWidth_Ratio;
             float m = SigningViewSize.Width;
             float r = TabletLayoutPanel_Bottom.Size.Width - l - m;
 
@@ -1228,7 +1228,7 @@ namespace SigToolESIDeviceGV
             // button row that is about 2.29.
             if (xyRatio > 20 || xyRatio < 0.02)
             {
-                float defRatio = 500.0f / (150.0f + ButtonRowHeight);
+                float defRatio = ESIDefaults.SignViewWidth / (ESIDefaults.SignViewHeight + ButtonRowHeight);
                 log.Debug($"Invalid X/Y ratio '{xyRatio}'. xyRatio, Reset it to defalut '{defRatio}'");
                 xyRatio = defRatio;
             }

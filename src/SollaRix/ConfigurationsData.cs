@@ -73,7 +73,7 @@ namespace SollaRix
             // Default preferred sign view size is 500 wide by 150 high.
             ConfigItems.Add(new ConfiguationItem(_cats[0],
                 "SignViewPreferSize", this.GetDescription<Settings>("ESISignViewSize"),
-                Settings.ESISignViewSize, new System.Drawing.Size(500, 150), typeof(System.Drawing.Size)));
+                Settings.ESISignViewSize, new System.Drawing.Size(SigToolESIDeviceGV.ESIDefaults.SignViewWidth, SigToolESIDeviceGV.ESIDefaults.SignViewHeight), typeof(System.Drawing.Size)));
 
             ConfigItems.Add(new ConfiguationItem(_cats[0], "SignViewResizable",
                 this.GetDescription<Settings>("ESISignViewResizable"),

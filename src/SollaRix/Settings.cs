@@ -1212,7 +1212,7 @@ namespace SollaRix
         {
             get
             {
-                Size size = new Size(500, 150);
+                Size size = new Size(SigToolESIDeviceGV.ESIDefaults.SignViewWidth, SigToolESIDeviceGV.ESIDefaults.SignViewHeight);
 
                 string str = GetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_SIGNVIEW_PREFER_SIZE);
 
@@ -1228,9 +1228,9 @@ namespace SollaRix
                         {
                             log.Debug(string.Format(
                                 "The value of '{0}' in registry is out of range. The defaults ({1}, {2}) are applied.",
-                                REG_ESI_SIGNVIEW_PREFER_SIZE, 500, 150));
-                            size.Width = 500;
-                            size.Height = 150;
+                                REG_ESI_SIGNVIEW_PREFER_SIZE, SigToolESIDeviceGV.ESIDefaults.SignViewWidth, SigToolESIDeviceGV.ESIDefaults.SignViewHeight));
+                            size.Width = SigToolESIDeviceGV.ESIDefaults.SignViewWidth;
+                            size.Height = SigToolESIDeviceGV.ESIDefaults.SignViewHeight;
                         }
                     }
                 }
@@ -1264,7 +1264,7 @@ namespace SollaRix
         {
             get
             {
-                float ret = (float)0.1;
+                float ret = SigToolESIDeviceGV.ESIDefaults.SignatureImageBorderPercentage;
                 string str = GetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_SIGNATUREIMAGE_BORDER);
                 try
                 {
@@ -1275,14 +1275,14 @@ namespace SollaRix
                     // percent border.
                     if ((ret > 1) || (ret < 0))
                     {
-                        ret = (float)0.1;
+                        ret = SigToolESIDeviceGV.ESIDefaults.SignatureImageBorderPercentage;
                     }
                 }
                 catch (Exception)
                 {
                     log.Debug(string.Format("Invalid '{0}' in registry. The default '{1}' applied",
-                        REG_ESI_SIGNATUREIMAGE_BORDER, 0.1f));
-                    ret = (float)0.1;
+                        REG_ESI_SIGNATUREIMAGE_BORDER, SigToolESIDeviceGV.ESIDefaults.SignatureImageBorderPercentage));
+                    ret = SigToolESIDeviceGV.ESIDefaults.SignatureImageBorderPercentage;
                 }
 
                 return ret;

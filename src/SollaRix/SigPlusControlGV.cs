@@ -52,7 +52,7 @@ namespace SollaRix
 		{
 			this._axSigPlus.PenUp += new System.EventHandler(this.SigPlus_PenUp);
 
-			this._axSigPlus.SetLCDType(-1);
+			this._axSigPlus.SetLCDType(SigToolESIDeviceGV.SigPlusOCXParameters.LCDType);
 
             this._axSigPlus.ImageTimeStamp = true;
 			this._axSigPlus.DisplayTimeStamp = true;
@@ -96,7 +96,7 @@ namespace SollaRix
 			}
 			set
 			{
-				this._axSigPlus.SetEventEnableMask(130);
+				this._axSigPlus.SetEventEnableMask((short)SigToolESIDeviceGV.SigPlusEventEnableFalgs.AutoPenUp);
 				this._axSigPlus.TabletState = (short)((value) ? 1 : 0);
 			}
 		}
@@ -131,8 +131,7 @@ namespace SollaRix
 			// The previous state is kept so it can be restored after export.
 			this._axSigPlus.TabletState = 0;
 
-            // png = 4;
-			const short IMAGE_FILE_FORMAT_LOCAL = 4;
+			const short IMAGE_FILE_FORMAT_LOCAL = (short)SigToolESIDeviceGV.SigPlusImageFileFormat.JPG100;
 			this._axSigPlus.ImageFileFormat = IMAGE_FILE_FORMAT_LOCAL;
 
 			// Both sizes must be positive, or the 1000 by 350 default is used.
@@ -143,8 +142,8 @@ namespace SollaRix
 			}
 			else
 			{
-				_axSigPlus.ImageXSize = 1000;
-				_axSigPlus.ImageYSize = 350;
+				_axSigPlus.ImageXSize = SigToolESIDeviceGV.ESIDefaults.ImageXSize;
+				_axSigPlus.ImageYSize = SigToolESIDeviceGV.ESIDefaults.ImageYSize;
             }
 
 			_axSigPlus.SetEnableColor(1);
