@@ -49,19 +49,17 @@ namespace SollaRix
                 WinAPIs.SelectObject(targetDC, targetBitmap);
 
                 Bitmap bmp = new Bitmap(size.Width, size.Height);
-                Bitmap bmpbak = bmp;
-                Graphics targetGfx = Graphics.FromImage(bmpbak);
+                Graphics targetGfx = Graphics.FromImage(bmp);
                 targetHdc = targetGfx.GetHdc();
                 WinAPIs.BitBlt(targetDC,
                          0, 0, size.Width, size.Height,
                        targetHdc,
                         0, 0,
-                         (WinAPIs.TernaryRasterOperations)(WinAPIs.TernaryRasterOperations.WHITENESS));
+                         WinAPIs.TernaryRasterOperations.WHITENESS);
                 targetGfx.ReleaseHdc(targetHdc);
                 targetHdc = IntPtr.Zero;
                 targetGfx.Dispose();
                 bmp.Dispose();
-                bmpbak.Dispose();
                 // Source coordinates are relative to the display's own DC, hence the subtraction
                 // of sc.Bounds.
                 Rectangle adjustWorkingArea = sc.GetConfigurationBounds();
@@ -71,7 +69,7 @@ namespace SollaRix
                          sourceDC,
                         adjustWorkingArea.X - sc.Bounds.X,               //Source
                         adjustWorkingArea.Y - sc.Bounds.Y,
-                         (WinAPIs.TernaryRasterOperations)((WinAPIs.TernaryRasterOperations.SRCCOPY) | (WinAPIs.TernaryRasterOperations)(0x40000000)));
+                         WinAPIs.TernaryRasterOperations.SRCCOPY | (WinAPIs.TernaryRasterOperations)0x40000000);
 
                 // FromHbitmap copies the pixels, which is why targetBitmap can still be deleted in
                 // finally.
@@ -79,7 +77,6 @@ namespace SollaRix
             }
             catch (Exception ex)
             {
-                sc.ToString();
                 log.Error(String.Format("Exception Msg: {0}; Screen: {1}", ex.Message, sc));
                 img = null;
             }
@@ -147,56 +144,56 @@ namespace SollaRix
         /// </summary>
         public static Image CaptureWindowView(int hWnd, bool bScaleAware)
         {
-            Image i = null;
+            Image image = null;
             WinAPIs.RECT window_rect = new WinAPIs.RECT();
             WinAPIs.RECT client_rect = new WinAPIs.RECT();
-            IntPtr ptr = new IntPtr(hWnd);
-            log.Debug(String.Format("Start processing window handle 0X{0}", ptr.ToString("X")));
+            IntPtr windowHandle = new IntPtr(hWnd);
+            log.Debug(String.Format("Start processing window handle 0X{0}", windowHandle.ToString("X")));
             //Retrieves the device context (DC) for the entire window, including title bar, menus, and scroll bars
-            IntPtr intPtr = WinAPIs.GetWindowDC(ptr);
-            if (intPtr == IntPtr.Zero)
+            IntPtr windowDC = WinAPIs.GetWindowDC(windowHandle);
+            if (windowDC == IntPtr.Zero)
             {
                 log.Error(String.Format("Couldn't get DC from handle 0X{0}", hWnd.ToString("X")));
-                return i;
+                return image;
             }
-            log.Debug(String.Format("Got the window DC 0X{0}", intPtr.ToString("X")));
-            if (!WinAPIs.GetWindowRect(ptr, out window_rect))
+            log.Debug(String.Format("Got the window DC 0X{0}", windowDC.ToString("X")));
+            if (!WinAPIs.GetWindowRect(windowHandle, out window_rect))
             {
                 log.Error(String.Format("Couldn't get window size for 0X{0}", hWnd.ToString("X")));
-                WinAPIs.ReleaseDC(ptr, intPtr);
-                return i;
+                WinAPIs.ReleaseDC(windowHandle, windowDC);
+                return image;
             }
             if (window_rect.Right - window_rect.Left <= 0 || window_rect.Bottom - window_rect.Top <= 0)
             {
                 log.Error(String.Format("Zero window size for 0X{0}", hWnd.ToString("X")));
-                WinAPIs.ReleaseDC(ptr, intPtr);
-                return i;
+                WinAPIs.ReleaseDC(windowHandle, windowDC);
+                return image;
             }
             int rectWidth = window_rect.Right - window_rect.Left;
             int rectHeight = window_rect.Bottom - window_rect.Top;
 
             //Remove the title bar
             client_rect = window_rect;
-            WinAPIs.POINT converPoint = new WinAPIs.POINT();
-            // converPoint starts at (0, 0), so ClientToScreen yields the client origin on screen.
+            WinAPIs.POINT clientOrigin = new WinAPIs.POINT();
+            // clientOrigin starts at (0, 0), so ClientToScreen yields the client origin on screen.
             // GetClientRect returns a rectangle based at 0,0, and adding that origin moves it into
             // screen coordinates. If either call fails, the whole window rectangle is used.
-            if (!WinAPIs.GetClientRect(ptr, out client_rect) || !WinAPIs.ClientToScreen(ptr, ref converPoint))
+            if (!WinAPIs.GetClientRect(windowHandle, out client_rect) || !WinAPIs.ClientToScreen(windowHandle, ref clientOrigin))
             {
                 // if Failed
                 client_rect = window_rect;
             }
             else
             {
-                client_rect.Left = converPoint.X;
+                client_rect.Left = clientOrigin.X;
                 client_rect.Right += client_rect.Left;
-                client_rect.Top = converPoint.Y;
+                client_rect.Top = clientOrigin.Y;
                 client_rect.Bottom += client_rect.Top;
             }
 
             if (bScaleAware)
             {
-                Screen sc = Screen.FromHandle(ptr);
+                Screen sc = Screen.FromHandle(windowHandle);
                 Size pixelsSize = GemViewDisplay.GetDisplaySize(sc.DeviceName);
                 // Example: a display 2560 pixels wide with bounds 1280 wide gives factorX = 2, so
                 // a left edge of 100 becomes 200.
@@ -218,46 +215,46 @@ namespace SollaRix
             rectHeight = client_rect.Bottom - client_rect.Top;
 
             //Create a readable memory IntPtr that'll be used for the printing
-            IntPtr intPtr2 = WinAPIs.CreateCompatibleDC(intPtr);
-            if (intPtr2 == IntPtr.Zero)
+            IntPtr memoryDC = WinAPIs.CreateCompatibleDC(windowDC);
+            if (memoryDC == IntPtr.Zero)
             {
-                log.Error(String.Format("Couldn't create memory DC for 0X{0}", intPtr.ToString("X")));
-                WinAPIs.ReleaseDC(ptr, intPtr);
-                return i;
+                log.Error(String.Format("Couldn't create memory DC for 0X{0}", windowDC.ToString("X")));
+                WinAPIs.ReleaseDC(windowHandle, windowDC);
+                return image;
             }
-            log.Debug(String.Format("Created Compatible DC 0X{0} from 0X{1}", intPtr2.ToString("X"), intPtr.ToString("X")));
+            log.Debug(String.Format("Created Compatible DC 0X{0} from 0X{1}", memoryDC.ToString("X"), windowDC.ToString("X")));
             //Create a WinAPIs.Bitmap, and save the DC in it
-            IntPtr intPtr3 = WinAPIs.CreateCompatibleBitmap(intPtr, rectWidth, rectHeight);
-            if (intPtr3 == IntPtr.Zero)
+            IntPtr bitmapHandle = WinAPIs.CreateCompatibleBitmap(windowDC, rectWidth, rectHeight);
+            if (bitmapHandle == IntPtr.Zero)
             {
-                log.Error(String.Format("Couldn't Create bitmap for DC 0X{0}, width: {1}, height: {2}", intPtr.ToString("X"), rectWidth, rectHeight));
-                WinAPIs.DeleteDC(intPtr2);
-                WinAPIs.ReleaseDC(ptr, intPtr);
-                return i;
+                log.Error(String.Format("Couldn't Create bitmap for DC 0X{0}, width: {1}, height: {2}", windowDC.ToString("X"), rectWidth, rectHeight));
+                WinAPIs.DeleteDC(memoryDC);
+                WinAPIs.ReleaseDC(windowHandle, windowDC);
+                return image;
             }
-            log.Debug(String.Format("Created Compatible Bitmap 0X{0} from 0X{1}", intPtr3.ToString("X"), intPtr.ToString("X")));
+            log.Debug(String.Format("Created Compatible Bitmap 0X{0} from 0X{1}", bitmapHandle.ToString("X"), windowDC.ToString("X")));
             //Select both the DC and the WinAPIs.Bitmap into the picture
-            IntPtr intPtr5 = WinAPIs.SelectObject(intPtr2, intPtr3);
+            IntPtr previousObject = WinAPIs.SelectObject(memoryDC, bitmapHandle);
             //Print the window
-            if (!WinAPIs.PrintWindow(ptr, intPtr2, 0x3))
+            if (!WinAPIs.PrintWindow(windowHandle, memoryDC, 0x3))
             {
                 log.Error("Failed to print the bitmap");
             }
             else
             {
                 log.Debug("Printed the bitmap.");
-                // FromHbitmap copies, so intPtr3 can be deleted below. If printing fails, null is
+                // FromHbitmap copies, so bitmapHandle can be deleted below. If printing fails, null is
                 // returned and cleanup still runs.
-                i = Bitmap.FromHbitmap(intPtr3);
+                image = Bitmap.FromHbitmap(bitmapHandle);
             }
 
             //Clean up!
-            WinAPIs.SelectObject(intPtr2, intPtr5);
-            WinAPIs.DeleteDC(intPtr2);
-            WinAPIs.DeleteObject(intPtr3);
+            WinAPIs.SelectObject(memoryDC, previousObject);
+            WinAPIs.DeleteDC(memoryDC);
+            WinAPIs.DeleteObject(bitmapHandle);
             log.Debug(String.Format("Got image for handle 0X{0}", hWnd.ToString("X")));
-            WinAPIs.ReleaseDC(ptr, intPtr);
-            return i;
+            WinAPIs.ReleaseDC(windowHandle, windowDC);
+            return image;
         }
     }
 }
