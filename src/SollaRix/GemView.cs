@@ -49,8 +49,8 @@ namespace SollaRix
         private ValidDataRange _xRange = new ValidDataRange{minValue=0, maxValue=0, granularity=0};
         private ValidDataRange _yRange = new ValidDataRange { minValue = 0, maxValue = 0, granularity = 0 };
         private ValidDataRange _pRange = new ValidDataRange { minValue = 0, maxValue = 0, granularity = 0 };
-        private string _vendor = "N/A";
-        private string _product = "N/A";
+        private string _vendor = S_NOT_AVAILABLE;
+        private string _product = S_NOT_AVAILABLE;
         private TimeStampUnit _stampUnit = TimeStampUnit.HostMilliseconds;
         private int _samplesPerSecond;
         private System.Drawing.Size _writableArea = new System.Drawing.Size(0, 0);
@@ -192,7 +192,7 @@ namespace SollaRix
         public GemView()
         {
             _updateDeviceInfo();
-            _initialGemVewRelaventInfo(new GemViewDisplay());
+            _initialGemViewRelevantInfo(new GemViewDisplay());
 
             log.Info("The GemView Object created and its state is " + _state.ToString());
         }
@@ -204,7 +204,7 @@ namespace SollaRix
         internal void Initialize()
         {
             _updateDeviceInfo();
-            _initialGemVewRelaventInfo(new GemViewDisplay());
+            _initialGemViewRelevantInfo(new GemViewDisplay());
 
             log.Info("The GemView Object state is " + _state.ToString());
         }
@@ -408,12 +408,11 @@ namespace SollaRix
                 Int32 retStatus = (Int32)(Marshal.PtrToStructure(buffer, typeof(Int32)));
                 // A status the enum does not define is reported as Error, which also skips the
                 // detailed queries.
-                if (Enum.IsDefined(typeof(GemViewAPIs.DeviceStatus), (int)retStatus))
+                if (Enum.IsDefined(typeof(GemViewAPIs.DeviceStatus), retStatus))
                 {
-                    int stateVal = (int)(retStatus == (int)GemViewAPIs.DeviceStatus.DEVICE_CONNECTED
+                    _changeStateTo(retStatus == (int)GemViewAPIs.DeviceStatus.DEVICE_CONNECTED
                         ? PenDeviceState.Closed        // Update to closed state (wait to open next)
                         : PenDeviceState.NotDetected);
-                    _changeStateTo((PenDeviceState)stateVal);
                 }
                 else
                 {
@@ -540,9 +539,9 @@ namespace SollaRix
                         // = 2048 lands at 2048 * 1280 / 4096 = 640 plus Bounds.X. Multiplying
                         // before dividing keeps the integer result from collapsing to zero.
                         screenX = (unitX > 0 && unitY > 0) ? 
-                            ((int)(onePacket.X) * _dBound.Width / unitX + _dBound.X) : 0;
+                            (onePacket.X * _dBound.Width / unitX + _dBound.X) : 0;
                         screenY = (unitX > 0 && unitY > 0) ? 
-                            ((int)(onePacket.Y) * _dBound.Height / unitY + _dBound.Y) : 0;
+                            (onePacket.Y * _dBound.Height / unitY + _dBound.Y) : 0;
                     }
                     else if (DisplayOrientation.Portrait == _dOrientation)
                     {
@@ -550,9 +549,9 @@ namespace SollaRix
                         // screen X, and pen X drives screen Y, so each axis is scaled by the other
                         // axis's unit count.
                         screenX = (unitX > 0 && unitY > 0) ?
-                            (((_yRange.maxValue - (int)(onePacket.Y)) * _dBound.Width / unitY) + (_dBound.X)) : 0;
+                            (((_yRange.maxValue - onePacket.Y) * _dBound.Width / unitY) + (_dBound.X)) : 0;
                         screenY = (unitX > 0 && unitY > 0) ?
-                            ( ( (int)(onePacket.X) * _dBound.Height / unitX) + (_dBound.Y)) : 0;
+                            ( ( onePacket.X * _dBound.Height / unitX) + (_dBound.Y)) : 0;
                     }
                     else if (DisplayOrientation.LandscapeFlipped == _dOrientation)
                     {
@@ -560,18 +559,18 @@ namespace SollaRix
                         // 0..4095 and width 1280, X = 0 gives 4095 * 1280 / 4096 = 1279, the
                         // right-most column.
                         screenX = (unitX > 0 && unitY > 0) ?
-                            (((_xRange.maxValue - (int)(onePacket.X)) * _dBound.Width / unitX) + _dBound.X) : 0;
+                            (((_xRange.maxValue - onePacket.X) * _dBound.Width / unitX) + _dBound.X) : 0;
                         screenY = (unitX > 0 && unitY > 0) ?
-                            (((_yRange.maxValue - (int)(onePacket.Y)) * _dBound.Height / unitY) + _dBound.Y) : 0;
+                            (((_yRange.maxValue - onePacket.Y) * _dBound.Height / unitY) + _dBound.Y) : 0;
                     }
                     else
                     {
                         // Any other orientation maps pen Y directly to screen X and pen X, counted
                         // down from its maximum, to screen Y.
                         screenX = (unitX > 0 && unitY > 0) ?
-                            (((int)(onePacket.Y) * _dBound.Width / unitY) + _dBound.X) : 0;
+                            ((onePacket.Y * _dBound.Width / unitY) + _dBound.X) : 0;
                         screenY = (unitX > 0 && unitY > 0) ?
-                            (((_xRange.maxValue - (int)(onePacket.X)) * _dBound.Height / unitX) + _dBound.Y) : 0;
+                            (((_xRange.maxValue - onePacket.X) * _dBound.Height / unitX) + _dBound.Y) : 0;
                     }
                     // Convert unit:100 ns into millisecond
                     PenData penData = new PenData(onePacket.X, onePacket.Y, onePacket.Press,
@@ -611,7 +610,7 @@ namespace SollaRix
             }
         }
 
-        private void _initialGemVewRelaventInfo(GemViewDisplay display)
+        private void _initialGemViewRelevantInfo(GemViewDisplay display)
         {
             // A null display leaves the previous display values unchanged.
             if(null != display)
@@ -653,13 +652,13 @@ namespace SollaRix
             return ret;
         }
 
-        private bool UpdateTableDisplay(GemViewDisplay display)
+        private bool UpdateTabletDisplay(GemViewDisplay display)
         {
             bool ret = false;
             // Returns false and changes nothing when display is null.
             if (null != display)
             {
-                _initialGemVewRelaventInfo(display);
+                _initialGemViewRelevantInfo(display);
                 ret = true;
             }
             return ret;

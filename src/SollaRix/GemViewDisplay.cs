@@ -37,17 +37,17 @@ namespace SollaRix
         /// <summary>
         /// Update the display information    
         /// </summary>
-        /// <param name="slectedDisplayName"></param>
-        private void UpdateDisplayInfo(string slectedDisplayName)
+        /// <param name="selectedDisplayName"></param>
+        private void UpdateDisplayInfo(string selectedDisplayName)
         {
             // Does nothing when the name already matches, ignoring case; the event is still raised
             // by the caller.
-            if (!_dName.Equals(slectedDisplayName, StringComparison.OrdinalIgnoreCase))
+            if (!_dName.Equals(selectedDisplayName, StringComparison.OrdinalIgnoreCase))
             {
                 bool bRet = true;
 
                 WinAPIs.DISPLAY_DEVICE displayDevice = new WinAPIs.DISPLAY_DEVICE();
-                log.Debug(string.Format("Updating the info from display '{0}' to '{1}'", _dName, slectedDisplayName));
+                log.Debug(string.Format("Updating the info from display '{0}' to '{1}'", _dName, selectedDisplayName));
                 
                 // Get display information    
                 displayDevice.cb = Marshal.SizeOf(displayDevice);
@@ -58,21 +58,21 @@ namespace SollaRix
                 bRet = false;
                 for (uint i = 0; !bRet && WinAPIs.EnumDisplayDevices(null, i, ref displayDevice, 0); i++)
                 {
-                    bRet = string.Equals(displayDevice.DeviceName, slectedDisplayName, StringComparison.OrdinalIgnoreCase);
+                    bRet = string.Equals(displayDevice.DeviceName, selectedDisplayName, StringComparison.OrdinalIgnoreCase);
                 }
-                if (!bRet) { log.Debug(string.Format("EnumDisplayDevices lists no display '{0}'", slectedDisplayName)); }
+                if (!bRet) { log.Debug(string.Format("EnumDisplayDevices lists no display '{0}'", selectedDisplayName)); }
 
-                if (bRet) { bRet = WinAPIs.EnumDisplaySettingsEx(slectedDisplayName, WinAPIs.ENUM_CURRENT_SETTINGS, ref _devMode, 0); }
+                if (bRet) { bRet = WinAPIs.EnumDisplaySettingsEx(selectedDisplayName, WinAPIs.ENUM_CURRENT_SETTINGS, ref _devMode, 0); }
                 // On failure nothing is changed, so the previous display's information stays in
                 // place. Because _dName is not updated, the next signal retries.
-                if (!bRet) { log.Debug(string.Format("Failed calling EnumDisplaySettingsEx('{0}', ...)", slectedDisplayName)); return; }
+                if (!bRet) { log.Debug(string.Format("Failed calling EnumDisplaySettingsEx('{0}', ...)", selectedDisplayName)); return; }
 
                 System.Windows.Forms.Screen[] screens = System.Windows.Forms.Screen.AllScreens;
                 foreach (System.Windows.Forms.Screen s in screens)
                 {
                     // Bounds and working area stay unchanged if the display is not in
                     // Screen.AllScreens, as with a detached display.
-                    if (s.DeviceName.Equals(slectedDisplayName, StringComparison.OrdinalIgnoreCase))
+                    if (s.DeviceName.Equals(selectedDisplayName, StringComparison.OrdinalIgnoreCase))
                     {
                         _dBound = s.Bounds;
                         _dWorkingArea = s.WorkingArea;
@@ -80,7 +80,7 @@ namespace SollaRix
                 }
 
                 //Update the information    
-                _dName = slectedDisplayName;
+                _dName = selectedDisplayName;
                 _dDescription = displayDevice.DeviceString;
                 _dID = displayDevice.DeviceID;
                 _dRegistryKey = displayDevice.DeviceKey;

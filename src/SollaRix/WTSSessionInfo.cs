@@ -51,7 +51,7 @@ namespace SollaRix
                         // Any non-zero VMware protocol value counts as a remote session, even one
                         // that matches no case in GetCurrentSessionClientAddress, which then
                         // returns an empty string.
-                        _isWTS = (int)_SessionProtocol != 0;
+                        _isWTS = _SessionProtocol != WinAPIs.WF_PROTOCOL.WFProtocolNone;
                         log.Debug(string.Format("The VMware View client protocol: {0}", _SessionProtocol));
                     }
                 }
@@ -89,7 +89,7 @@ namespace SollaRix
                                     ) && _bytecnt > 0)
                                 {
                                     _ClientAddress = (WinAPIs.WTS_CLIENT_ADDRESS)Marshal.PtrToStructure(_ptr, _ClientAddress.GetType());
-                                    if (WinAPIs.AF_INET == (uint)_ClientAddress.AddressFamily)
+                                    if (WinAPIs.AF_INET == _ClientAddress.AddressFamily)
                                     {
                                         // In this address layout the IPv4 octets sit at bytes 2 to
                                         // 5, after a two-byte port slot; bytes 0 and 1 are
@@ -132,7 +132,7 @@ namespace SollaRix
                             if (WinAPIs.WTSQuerySessionInformation(WinAPIs.WTS_CURRENT_SERVER_HANDLE, WinAPIs.WTS_CURRENT_SESSION, WinAPIs.WTS_INFO_CLASS.WTSClientAddress, out _ptr, out _bytecnt) && _bytecnt > 0)
                             {
                                 _ClientAddress = (WinAPIs.WTS_CLIENT_ADDRESS)Marshal.PtrToStructure(_ptr, _ClientAddress.GetType());
-                                if (WinAPIs.AF_INET == (uint)_ClientAddress.AddressFamily)
+                                if (WinAPIs.AF_INET == _ClientAddress.AddressFamily)
                                 {
                                     _ipv4 = _ClientAddress.Address[2] + "." + _ClientAddress.Address[3] + "." + _ClientAddress.Address[4] + "." + _ClientAddress.Address[5];
                                     log.Debug(string.Format("SUCCESS (IP: {0})---Data size: {1}; Address raw data: {2}", _ipv4, _bytecnt, string.Join("-", new System.Collections.Generic.List<byte>(_ClientAddress.Address).ConvertAll(i => i.ToString()).ToArray())));
