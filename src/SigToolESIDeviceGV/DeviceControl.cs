@@ -276,7 +276,7 @@ namespace SigToolESIDeviceGV
             Screen gvScreen;
             bool bGVFound = false;
             DisplayInfo GV = VC_GetGemViewDisplayInfo();
-            GemViewDisplay gvDiplay = new GemViewDisplay();
+            GemViewDisplay gvDisplay = new GemViewDisplay();
 
             if (GV != null)
             {
@@ -304,18 +304,18 @@ namespace SigToolESIDeviceGV
                 }
                 foreach (var display in Screen.AllScreens)
                 {
-                    log.Debug(string.Format("Checking display (Name: {0}; Bounds: {1}) based on GemViewDisplay object {2}", display.DeviceName, display.Bounds, gvDiplay));
-                    if (display.DeviceName.Equals(gvDiplay.Name, StringComparison.OrdinalIgnoreCase))
+                    log.Debug(string.Format("Checking display (Name: {0}; Bounds: {1}) based on GemViewDisplay object {2}", display.DeviceName, display.Bounds, gvDisplay));
+                    if (display.DeviceName.Equals(gvDisplay.Name, StringComparison.OrdinalIgnoreCase))
                     {
                         gvScreen = display;
-                        orientation = (DisplayOrientation)gvDiplay.Orientation;
+                        orientation = (DisplayOrientation)gvDisplay.Orientation;
                         bGVFound = true;
                         if (WTSSessionInfo.IsWTSSession)
                         {
-                            log.Debug(string.Format("Anyway GemViewDisplay object found the display (Name: {0}; Bounds: {1}) based on GemViewDisplay object {2}", display.DeviceName, display.Bounds, gvDiplay));
+                            log.Debug(string.Format("Anyway GemViewDisplay object found the display (Name: {0}; Bounds: {1}) based on GemViewDisplay object {2}", display.DeviceName, display.Bounds, gvDisplay));
                             break;
                         }
-                        log.Debug(string.Format("GREAT! Found the display (Name: {0}; Bounds: {1}) based on GemViewDisplay object {2}", display.DeviceName, display.Bounds, gvDiplay));
+                        log.Debug(string.Format("GREAT! Found the display (Name: {0}; Bounds: {1}) based on GemViewDisplay object {2}", display.DeviceName, display.Bounds, gvDisplay));
                         break;
                     }
                 }

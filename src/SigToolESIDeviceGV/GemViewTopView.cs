@@ -485,7 +485,7 @@ namespace SigToolESIDeviceGV
         {
             get
             {
-                return axSigPlus.TabletState != 0 ? true : false;
+                return axSigPlus.TabletState != 0;
             }
             set
             {
@@ -1245,7 +1245,7 @@ namespace SigToolESIDeviceGV
             }
 
             //When Setup passes the large size, the screeen already de-emphasizes with multipler. It shouldn't do that again.
-            if (((float)(width / (float)(defPtSize.Width))) > 1 && ((float)(width / (float)(defPtSize.Width))) < 1.1)
+            if (width / defPtSize.Width > 1 && width / defPtSize.Width < 1.1)
             {
                 if (defPtSize.Width <= TabletLayoutPanel_SigPlus.Size.Width)
                 {
@@ -1258,16 +1258,16 @@ namespace SigToolESIDeviceGV
             }
 
             //keep the maximum limitation of the containner...
-            if ((float)TabletLayoutPanel_SigPlus.Size.Width < width)
+            if (TabletLayoutPanel_SigPlus.Size.Width < width)
             {
                 log.Debug($"The max width is {TabletLayoutPanel_SigPlus.Size.Width} and the requested width is '{width}'. Adjust to the max.");
-                width = (float)TabletLayoutPanel_SigPlus.Size.Width;
+                width = TabletLayoutPanel_SigPlus.Size.Width;
             }
 
-            if ((float)TabletLayoutPanel_SigPlus.Size.Height < height)
+            if (TabletLayoutPanel_SigPlus.Size.Height < height)
             {
                 log.Debug($"The max height is {TabletLayoutPanel_SigPlus.Size.Height} and the requested height is '{height}'. Adjust to the max.");
-                height = (float)TabletLayoutPanel_SigPlus.Size.Height;
+                height = TabletLayoutPanel_SigPlus.Size.Height;
             }
 
             try
@@ -1275,9 +1275,9 @@ namespace SigToolESIDeviceGV
                 // Clamping to the panel can break the ratio, so the longer side is shrunk again to
                 // restore it.
                 if (width / height > xyRatio)
-                    width = (float)(height * xyRatio);
+                    width = height * xyRatio;
                 else
-                    height = (float)(width / xyRatio);
+                    height = width / xyRatio;
             }
             catch (Exception e)
             {
@@ -1551,8 +1551,8 @@ namespace SigToolESIDeviceGV
             {
                 this.Invoke(new MethodInvoker(() =>
                 {
-                    bt_prev.Enabled = _bHavePreviousField && true;
-                    bt_next.Enabled = _bHAVENextField && true;
+                    bt_prev.Enabled = _bHavePreviousField;
+                    bt_next.Enabled = _bHAVENextField;
                     // Accept is also enabled without data when there are no previous or next
                     // fields.
                     bt_accept.Enabled = bHaveData || !(_bHavePreviousField || _bHAVENextField);
@@ -1592,7 +1592,6 @@ namespace SigToolESIDeviceGV
 
         public bool HyperDrive_Setup()
         {
-            bool ret = true;
 
             AxSIGPLUSLib.AxSigPlus sigplus = GetSigPlus();
             AxSIGPLUSLib.AxSigPlus dumysigplus = GetDumySigPlus();
@@ -1609,7 +1608,7 @@ namespace SigToolESIDeviceGV
             dumysigplus.SetEnableColor(1);
             dumysigplus.BackColor = backgroundColor;
 
-            return ret;
+            return true;
         }
 
         /// <summary>

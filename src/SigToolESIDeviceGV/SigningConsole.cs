@@ -72,7 +72,7 @@ namespace SigToolESIDeviceGV
             InitializeComponent();
 
             //get Sign Area
-            var bss = device.GetGVScreen();
+            var gvScreen = device.GetGVScreen();
             _baseDevice = device;
             _penDataQueue = new Queue<PenData>();
 
@@ -82,10 +82,10 @@ namespace SigToolESIDeviceGV
             _GvForm.Stroke += new Microsoft.Ink.InkCollectorStrokeEventHandler(this.StrokeProcess);            
             _GvForm.ButtonClickedEvent += new ButtonClickedHandler(ProcessSigningButtonEvents);
 
-            _GvForm.Width = bss.Bounds.Width;
-            _GvForm.Height = bss.Bounds.Height;
-            _GvForm.Left = bss.Bounds.Left;
-            _GvForm.Top = bss.Bounds.Top;
+            _GvForm.Width = gvScreen.Bounds.Width;
+            _GvForm.Height = gvScreen.Bounds.Height;
+            _GvForm.Left = gvScreen.Bounds.Left;
+            _GvForm.Top = gvScreen.Bounds.Top;
             _GvForm.FormBorderStyle = FormBorderStyle.None;
             _GvForm.WindowState = FormWindowState.Maximized;
             // Setting MinimumSize to the full tablet screen keeps the top view from shrinking.
@@ -114,7 +114,7 @@ namespace SigToolESIDeviceGV
         public void UpdateButtons()
         {
             // only update the console buttons while the console is shown.
-            if (this.Visible == true)
+            if (this.Visible)
             {
                 // Invoke moves the work to the UI thread, because pen events may arrive on another
                 // thread. It needs a window handle, hence the visibility check.
@@ -122,7 +122,7 @@ namespace SigToolESIDeviceGV
                 {
                     btn_next.Enabled = _baseDevice.GetHostNextEnabled();
                     btn_prev.Enabled = _baseDevice.GetHostPrevEnabled();
-                    btn_accept.Enabled = GetPointNum() > 0 ? true : false;
+                    btn_accept.Enabled = GetPointNum() > 0;
 
                     // Update the signing area size.
                     _signingAreaSize = _GvForm.SigningSize;

@@ -20,7 +20,7 @@ namespace SollaRix
             // The name passed is looked up as a public property of T, so a misspelled name gives a
             // null description rather than an error.
             var property =
-                typeof(T).GetProperty(fieldName.ToString());
+                typeof(T).GetProperty(fieldName);
                
             if (property != null)
             {

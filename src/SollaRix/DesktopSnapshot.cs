@@ -72,8 +72,8 @@ namespace SollaRix
             bool bAdded = true;
             foreach (Rectangle r in m_DisplayBounds)
             {
-                Rectangle u = Rectangle.Intersect(rec, r);
-                if (u.Width > 2 && u.Height > 2)
+                Rectangle overlap = Rectangle.Intersect(rec, r);
+                if (overlap.Width > 2 && overlap.Height > 2)
                 {
                     bAdded = false;
                     log.Debug(string.Format("The bound '{0}' is ignored due to overlapped with existed bound '{1}'", rec, r));
@@ -341,8 +341,8 @@ namespace SollaRix
                 PointF[] fragment_unit = new PointF[4];
                 for (int i = 0; i < fragement.Length; i++)
                 {
-                    fragment_unit[i].X = (float)(fragement[i].rawX);
-                    fragment_unit[i].Y = (float)(fragement[i].rawY);
+                    fragment_unit[i].X = fragement[i].rawX;
+                    fragment_unit[i].Y = fragement[i].rawY;
                     log.Debug(String.Format("point {0}: {1}", i, fragment_unit[i]));
                 }
                 CalculateControlPoints(fragment_unit[0], fragment_unit[1], fragment_unit[2], out unused, out c2);

@@ -45,7 +45,7 @@ namespace SollaRix
                 {
                     // With swapped buttons the physical right button is primary, so the press
                     // stays a primary click.
-                    if (SystemInformation.MouseButtonsSwapped == true)
+                    if (SystemInformation.MouseButtonsSwapped)
                     {
                         mouseEvent |= WinAPIs.MOUSEEVENTF_RIGHTDOWN;
                     }
@@ -62,7 +62,7 @@ namespace SollaRix
                 // Up is sent only once, after a down was reported.
                 if (_lastEvent == MouseDownEvent)
                 {
-                    if (SystemInformation.MouseButtonsSwapped == true)
+                    if (SystemInformation.MouseButtonsSwapped)
                     {
                         mouseEvent |= WinAPIs.MOUSEEVENTF_RIGHTUP;
                     }

@@ -162,7 +162,7 @@ namespace SollaRix
         /// <summary>
         /// After 5 minutes, cancel the previous lock screen settings.
         /// </summary>
-        internal const double UPDATE_TIMEOUT_MINUTES = 5.0f;
+        internal const double UPDATE_TIMEOUT_MINUTES = 5.0;
 
         /// <summary>
         /// Maintaining multiple desktop size and display name associations, as for current implementation, 
@@ -776,8 +776,7 @@ namespace SollaRix
                     // The layout is replaced by the current one so the next lookup can match this
                     // desktop exactly.
                     Slot.DisplayBounds = CurrDisplayBounds;
-                    DateTime time = DateTime.Now;
-                    Slot.Timestamp = time;
+                    Slot.Timestamp = DateTime.Now;
                     // update the registry
                     bRet = _SetRegisteryValue(RegistryKeyLocalMachine64View, DisplayConfigureRegistrykeyPath,
                         String.Format("{0}{1}", REG_DISPLAYNAME, Slot.RegistryIndex), Slot.ToString(), true);
@@ -818,11 +817,11 @@ namespace SollaRix
                     if (Math.Abs(now.Subtract(time).TotalMinutes) < UPDATE_TIMEOUT_MINUTES)
                     {
 
-                        DesktopSnapshot GemViewDisplayBounds = GetIdenticalTopSnapshot();
+                        DesktopSnapshot GemViewDisplaySnapshot = GetIdenticalTopSnapshot();
 
-                        if (GemViewDisplayBounds != null)
+                        if (GemViewDisplaySnapshot != null)
                         {
-                            SelectedDisplayName = GemViewDisplayBounds.SelectDisplayName;
+                            SelectedDisplayName = GemViewDisplaySnapshot.SelectDisplayName;
                             // additional adjustment/improvement, in case the user changing the desktop setting at runtime
                             // firtly, comparing the retriveds latest LockScreenBounds with the Bounds of the current selected Display by name,
                             // if bounds match: no need to readjustment.
@@ -838,8 +837,8 @@ namespace SollaRix
                                 // GetIdenticalTopSnapshot admits only non-negative indexes, but an
                                 // index beyond the list throws into the inner catch, which keeps
                                 // the name already read.
-                                Rectangle SavedDisplayBound = GemViewDisplayBounds.DisplayBounds[
-                                    GemViewDisplayBounds.SelectBoundIndex];
+                                Rectangle SavedDisplayBound = GemViewDisplaySnapshot.DisplayBounds[
+                                    GemViewDisplaySnapshot.SelectBoundIndex];
                                 int MostIntersectArea = 0;
 
                                 log.Debug(string.Format("Adjusting---the bound ({0}), with display name '{1}',  retrieved from storage.",
@@ -1339,8 +1338,7 @@ namespace SollaRix
         {
             get
             {
-                bool ret = true;
-                return _GetBoolValue("DisplayCheck", ret);
+                return _GetBoolValue("DisplayCheck", true);
 
             }
         }
