@@ -41,9 +41,9 @@ namespace SigToolESIDeviceGV
         /// </summary>
         internal const float SignView_Row_Ratio = 1.5f;
         /// <summary>
-        /// DisplayContestWidth_OCXViewWidth_Ratio
+        /// DisplayContentWidth_OCXViewWidth_Ratio
         /// </summary>
-        internal const float DisplayContestWidth_OCXViewWidth_Ratio = 0.5f;
+        internal const float DisplayContentWidth_OCXViewWidth_Ratio = 0.5f;
         /// <summary>
         /// SignatureImageBorderPercentage
         /// </summary>

@@ -40,7 +40,7 @@ namespace SigToolESIDeviceGV
 
         Rectangle _desktopBound;
 
-        private IntPtr hDefaultBackGroddBitmap = IntPtr.Zero;
+        private IntPtr hDefaultBackgroundBitmap = IntPtr.Zero;
         /// <summary>
         /// Index of the current stroke. It's in sequence started from 0.
         /// </summary>
@@ -400,10 +400,10 @@ namespace SigToolESIDeviceGV
         ~GemViewTopView()
         {
             // Releases the GDI bitmap handle, if one is held.
-            if (hDefaultBackGroddBitmap != IntPtr.Zero)
+            if (hDefaultBackgroundBitmap != IntPtr.Zero)
             {
-                WinAPIs.DeleteObject(hDefaultBackGroddBitmap);
-                hDefaultBackGroddBitmap = IntPtr.Zero;
+                WinAPIs.DeleteObject(hDefaultBackgroundBitmap);
+                hDefaultBackgroundBitmap = IntPtr.Zero;
             }
 
             Dispose(false);
@@ -1117,7 +1117,7 @@ namespace SigToolESIDeviceGV
             // Columns are: left margin, display content (half the signing width), signing area,
             // right margin. For a panel 1504 wide and a signing width of 500, that gives 250 and
             // 500, with 754 left over and split as 377 per margin.
-            float l = SigningViewSize.Width * ESIDefaults.DisplayContestWidth_OCXViewWidth_Ratio;
+            float l = SigningViewSize.Width * ESIDefaults.DisplayContentWidth_OCXViewWidth_Ratio;
             float m = SigningViewSize.Width;
             float r = TabletLayoutPanel_Bottom.Size.Width - l - m;
 

@@ -67,7 +67,7 @@ namespace SollaRix
         /// <summary>
         /// Signature capture watermark color.
         /// </summary>
-        internal const string REG_ESI_WATERMAKER_COLOR = "WatermarkColor";
+        internal const string REG_ESI_WATERMARK_COLOR = "WatermarkColor";
 
         /// <summary>
         /// bitmap or jpeg
@@ -108,7 +108,7 @@ namespace SollaRix
 
         private const string REG_PENENABLE_MODE = @"PenEnableMode";
 
-        internal const string REG_DIPLAY_APPEARANCE = @"DisplayAppearance";
+        internal const string REG_DISPLAY_APPEARANCE = @"DisplayAppearance";
 
         /// <summary>
         /// The Store Location of the server certificate
@@ -225,7 +225,7 @@ namespace SollaRix
         /// Returns the value as a string, or String.Empty when the key or value is missing or
         /// cannot be read; it never returns null.
         /// </summary>
-        private static string GetRegisteryValue(RegistryKey Parentkey, string keyName, string itemName)
+        private static string GetRegistryValue(RegistryKey Parentkey, string keyName, string itemName)
         {
             string value = String.Empty;
             using (RegistryKey _regKey = Parentkey.OpenSubKey(keyName))
@@ -255,10 +255,10 @@ namespace SollaRix
         /// back to defValue on any failure, including a missing value. defValue must not be null
         /// because the error message calls ToString on it.
         /// </summary>
-        private static object _GetRegitryItem(RegistryKey Parentkey, String keyName, String itemName, object defValue, Type type)
+        private static object _GetRegistryItem(RegistryKey Parentkey, String keyName, String itemName, object defValue, Type type)
         {
             object value = null;
-            string strValue = GetRegisteryValue(Parentkey, keyName, itemName);
+            string strValue = GetRegistryValue(Parentkey, keyName, itemName);
 
             try
             {
@@ -290,7 +290,7 @@ namespace SollaRix
         /// Returns false, after logging, when the key cannot be opened or written. With bCreateKey
         /// false an absent key is never created, so the write fails.
         /// </summary>
-        private static bool _SetRegisteryValue(RegistryKey Parentkey, String keyName, String itemName, object itemValue, bool bCreateKey = false)
+        private static bool _SetRegistryValue(RegistryKey Parentkey, String keyName, String itemName, object itemValue, bool bCreateKey = false)
         {
             bool bRet = false;
             try
@@ -333,7 +333,7 @@ namespace SollaRix
         {
             get
             {
-                return (SigToolESIDeviceGV.PenEnableMode)_GetRegitryItem(Registry.LocalMachine, REG_DEVICECONTROL_PATH,
+                return (SigToolESIDeviceGV.PenEnableMode)_GetRegistryItem(Registry.LocalMachine, REG_DEVICECONTROL_PATH,
                REG_PENENABLE_MODE, SigToolESIDeviceGV.PenEnableMode.Default, typeof(SigToolESIDeviceGV.PenEnableMode));
             }
         }
@@ -345,12 +345,12 @@ namespace SollaRix
         {
             get
             {
-                return (SigToolESIDeviceGV.GemViewDisplayIdleAppearance)_GetRegitryItem(Registry.LocalMachine, REG_DEVICECONTROL_PATH,
-               REG_DIPLAY_APPEARANCE, SigToolESIDeviceGV.GemViewDisplayIdleAppearance.Default, typeof(SigToolESIDeviceGV.GemViewDisplayIdleAppearance));
+                return (SigToolESIDeviceGV.GemViewDisplayIdleAppearance)_GetRegistryItem(Registry.LocalMachine, REG_DEVICECONTROL_PATH,
+               REG_DISPLAY_APPEARANCE, SigToolESIDeviceGV.GemViewDisplayIdleAppearance.Default, typeof(SigToolESIDeviceGV.GemViewDisplayIdleAppearance));
             }
             set
             {
-                _SetRegisteryValue(Registry.LocalMachine, REG_DEVICECONTROL_PATH, REG_DIPLAY_APPEARANCE, value);
+                _SetRegistryValue(Registry.LocalMachine, REG_DEVICECONTROL_PATH, REG_DISPLAY_APPEARANCE, value);
             }
         }
         /// <summary>
@@ -360,7 +360,7 @@ namespace SollaRix
         {
             get
             {
-                return (StoreLocation)_GetRegitryItem(Registry.LocalMachine, REG_DEVICECONTROL_PATH,
+                return (StoreLocation)_GetRegistryItem(Registry.LocalMachine, REG_DEVICECONTROL_PATH,
                REG_DEVICESERVER_X509STORE_LOCATION, StoreLocation.LocalMachine, typeof(StoreLocation));
             }
         }
@@ -372,7 +372,7 @@ namespace SollaRix
         {
             get
             {
-                return (StoreName)_GetRegitryItem(Registry.LocalMachine, REG_DEVICECONTROL_PATH,
+                return (StoreName)_GetRegistryItem(Registry.LocalMachine, REG_DEVICECONTROL_PATH,
                REG_DEVICESERVER_X509STORE_NAME, StoreName.My, typeof(StoreName));
             }
         }
@@ -384,7 +384,7 @@ namespace SollaRix
         {
             get
             {
-                return (string)_GetRegitryItem(Registry.LocalMachine, REG_DEVICECONTROL_PATH,
+                return (string)_GetRegistryItem(Registry.LocalMachine, REG_DEVICECONTROL_PATH,
                REG_DEVICESERVER_X509_SUBJECTNAME, "GemViewWCFServerCert", typeof(string));
             }
         }
@@ -396,7 +396,7 @@ namespace SollaRix
         {
             get
             {
-                return (StoreLocation)_GetRegitryItem(Registry.LocalMachine, REG_DEVICECONTROL_PATH,
+                return (StoreLocation)_GetRegistryItem(Registry.LocalMachine, REG_DEVICECONTROL_PATH,
                REG_DEVICECLIENT_X509STORE_LOCATION, StoreLocation.LocalMachine, typeof(StoreLocation));
             }
 
@@ -408,7 +408,7 @@ namespace SollaRix
         {
             get
             {
-                return (StoreName)_GetRegitryItem(Registry.LocalMachine, REG_DEVICECONTROL_PATH,
+                return (StoreName)_GetRegistryItem(Registry.LocalMachine, REG_DEVICECONTROL_PATH,
                REG_DEVICECLIENT_X509STORE_NAME, StoreName.My, typeof(StoreName));
             }
         }
@@ -419,7 +419,7 @@ namespace SollaRix
         {
             get
             {
-                return (string)_GetRegitryItem(Registry.LocalMachine, REG_DEVICECONTROL_PATH,
+                return (string)_GetRegistryItem(Registry.LocalMachine, REG_DEVICECONTROL_PATH,
                REG_DEVICECLIENT_X509_SUBJECTNAME, "GemViewWCFClientCert", typeof(string));
             }
         }
@@ -431,7 +431,7 @@ namespace SollaRix
         {
             get
             {
-                return (string)_GetRegitryItem(Registry.LocalMachine, REG_DEVICECONTROL_PATH,
+                return (string)_GetRegistryItem(Registry.LocalMachine, REG_DEVICECONTROL_PATH,
                REG_DEVICESERVER_PIPE_URL, "net.pipe://localhost/EvrinexService/GemViewDeviceService", typeof(string));
             }
         }
@@ -445,7 +445,7 @@ namespace SollaRix
             {
                 // The default holds {0} and {1} placeholders; they are left in the returned string
                 // for the caller to format with host and port.
-                return (string)_GetRegitryItem(Registry.LocalMachine, REG_DEVICECONTROL_PATH,
+                return (string)_GetRegistryItem(Registry.LocalMachine, REG_DEVICECONTROL_PATH,
                REG_DEVICESERVER_HTTP_URL, "http://{0}:{1}/EvrinexService/GemViewDeviceService", typeof(string));
             }
         }
@@ -459,7 +459,7 @@ namespace SollaRix
             {
                 int port;
                 // A missing, non-numeric, zero or negative port all give 8733.
-                if (!int.TryParse(GetRegisteryValue(Registry.LocalMachine, REG_DEVICECONTROL_PATH,
+                if (!int.TryParse(GetRegistryValue(Registry.LocalMachine, REG_DEVICECONTROL_PATH,
                REG_DEVICESERVER_TCP_PORT), out port))
                     port = 0;
 
@@ -485,7 +485,7 @@ namespace SollaRix
             get
             {
                 int interval = 1000;
-                string str = GetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH,
+                string str = GetRegistryValue(Registry.LocalMachine, REG_ESI_PATH,
                     REG_ESI_HOSTVIEW_REFRESH_INTERVAL);
 
                 try
@@ -507,7 +507,7 @@ namespace SollaRix
             }
             set
             {
-                _SetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH,
+                _SetRegistryValue(Registry.LocalMachine, REG_ESI_PATH,
                      REG_ESI_HOSTVIEW_REFRESH_INTERVAL, value.ToString());
             }
 
@@ -550,7 +550,7 @@ namespace SollaRix
         /// outright, otherwise slots with the same union size are compared by exact layout first,
         /// then by squared distance between top-left corners.
         /// </summary>
-        private static DesktopSnapshot GetMostClosedDeskTopSnapshot()
+        private static DesktopSnapshot GetClosestDesktopSnapshot()
         {
             List<DesktopSnapshot> SavedSnapshots = GetAllSavedDesktopSnapshot();
             // the Desktop before saving the settings
@@ -636,7 +636,7 @@ namespace SollaRix
             for (int i = 0; i < Settings.TOTAL_DISPLAY_ENTRIES; i++)
             {
                 // get the one with the display names start with the prefix
-                DesktopSnapshot ss = new DesktopSnapshot(GetRegisteryValue(RegistryKeyLocalMachine64View,
+                DesktopSnapshot ss = new DesktopSnapshot(GetRegistryValue(RegistryKeyLocalMachine64View,
                             DisplayConfigureRegistrykeyPath, String.Format("{0}{1}",
                             REG_DISPLAYNAME, i)), i);
 
@@ -778,7 +778,7 @@ namespace SollaRix
                     Slot.DisplayBounds = CurrDisplayBounds;
                     Slot.Timestamp = DateTime.Now;
                     // update the registry
-                    bRet = _SetRegisteryValue(RegistryKeyLocalMachine64View, DisplayConfigureRegistrykeyPath,
+                    bRet = _SetRegistryValue(RegistryKeyLocalMachine64View, DisplayConfigureRegistrykeyPath,
                         String.Format("{0}{1}", REG_DISPLAYNAME, Slot.RegistryIndex), Slot.ToString(), true);
 
 
@@ -807,7 +807,7 @@ namespace SollaRix
                 try
                 {
                     // double check if the settings in registry are time out of date
-                    DateTime time = DateTime.Parse(GetRegisteryValue(RegistryKeyLocalMachine64View,
+                    DateTime time = DateTime.Parse(GetRegistryValue(RegistryKeyLocalMachine64View,
                                 DisplayConfigureRegistrykeyPath, REG_DISPLAYNAME_TIMESTAMP));
 
                     DateTime now = DateTime.Now;
@@ -967,7 +967,7 @@ namespace SollaRix
                         }
 
                     }
-                    _SetRegisteryValue(RegistryKeyLocalMachine64View,
+                    _SetRegistryValue(RegistryKeyLocalMachine64View,
                DisplayConfigureRegistrykeyPath, REG_DISPLAYNAME_TIMESTAMP, DateTime.Now.ToString(), true);
                 }
                 catch (Exception e)
@@ -982,12 +982,12 @@ namespace SollaRix
         {
             get
             {
-                return (SigToolESIDeviceGV.ESIMode)_GetRegitryItem(Registry.LocalMachine, REG_ESI_PATH,
+                return (SigToolESIDeviceGV.ESIMode)_GetRegistryItem(Registry.LocalMachine, REG_ESI_PATH,
                REG_ESI_MODE, SigToolESIDeviceGV.ESIMode.Default, typeof(SigToolESIDeviceGV.ESIMode));
             }
             set
             {
-                _SetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_MODE, value);
+                _SetRegistryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_MODE, value);
             }
         }
 
@@ -996,11 +996,11 @@ namespace SollaRix
         {
             get
             {
-                return GetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_DISPLAYCONTENT_FONTNAME);
+                return GetRegistryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_DISPLAYCONTENT_FONTNAME);
             }
             set
             {
-                _SetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_DISPLAYCONTENT_FONTNAME, value);
+                _SetRegistryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_DISPLAYCONTENT_FONTNAME, value);
             }
         }
 
@@ -1009,11 +1009,11 @@ namespace SollaRix
         {
             get
             {
-                return GetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_DISPLAYCONTENT_FORECOLOR);
+                return GetRegistryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_DISPLAYCONTENT_FORECOLOR);
             }
             set
             {
-                _SetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_DISPLAYCONTENT_FORECOLOR, value);
+                _SetRegistryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_DISPLAYCONTENT_FORECOLOR, value);
             }
         }
 
@@ -1022,11 +1022,11 @@ namespace SollaRix
         {
             get
             {
-                return GetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_DISPLAYCONTENT_BACKCOLOR);
+                return GetRegistryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_DISPLAYCONTENT_BACKCOLOR);
             }
             set
             {
-                _SetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_DISPLAYCONTENT_BACKCOLOR, value);
+                _SetRegistryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_DISPLAYCONTENT_BACKCOLOR, value);
             }
         }
 
@@ -1035,11 +1035,11 @@ namespace SollaRix
         {
             get
             {
-                return GetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_BACKGROUND_COLOR);
+                return GetRegistryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_BACKGROUND_COLOR);
             }
             set
             {
-                _SetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_BACKGROUND_COLOR, value);
+                _SetRegistryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_BACKGROUND_COLOR, value);
             }
         }
 
@@ -1048,11 +1048,11 @@ namespace SollaRix
         {
             get
             {
-                return GetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_WATERMAKER_COLOR);
+                return GetRegistryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_WATERMARK_COLOR);
             }
             set
             {
-                _SetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_WATERMAKER_COLOR, value);
+                _SetRegistryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_WATERMARK_COLOR, value);
             }
         }
 
@@ -1061,12 +1061,12 @@ namespace SollaRix
         {
             get
             {
-                return GetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_BACKGROUND_IMAGEFILE);
+                return GetRegistryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_BACKGROUND_IMAGEFILE);
             }
 
             set
             {
-                _SetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_BACKGROUND_IMAGEFILE, value);
+                _SetRegistryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_BACKGROUND_IMAGEFILE, value);
             }
         }
 
@@ -1076,10 +1076,10 @@ namespace SollaRix
             get
             {
                 ContentAlignment ret;
-                string str = GetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_DISPLAYCONTENT_ALIGN);
+                string str = GetRegistryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_DISPLAYCONTENT_ALIGN);
                 try
                 {
-                    // The parse is case-sensitive here, unlike _GetRegitryItem, so alignment names
+                    // The parse is case-sensitive here, unlike _GetRegistryItem, so alignment names
                     // must match the enum spelling.
                     ret = (ContentAlignment)Enum.Parse(typeof(ContentAlignment), str);
                 }
@@ -1094,7 +1094,7 @@ namespace SollaRix
             }
             set
             {
-                _SetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_DISPLAYCONTENT_ALIGN, value);
+                _SetRegistryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_DISPLAYCONTENT_ALIGN, value);
             }
         }
 
@@ -1104,7 +1104,7 @@ namespace SollaRix
             get
             {
                 SigToolESIDeviceGV.SignatureImageFormat ret;
-                string str = GetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_SIGNATURE_IMAGEFORMAT);
+                string str = GetRegistryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_SIGNATURE_IMAGEFORMAT);
 
                 try
                 {
@@ -1122,7 +1122,7 @@ namespace SollaRix
             }
             set
             {
-                _SetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_SIGNATURE_IMAGEFORMAT, value);
+                _SetRegistryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_SIGNATURE_IMAGEFORMAT, value);
             }
         }
 
@@ -1142,7 +1142,7 @@ namespace SollaRix
         private static bool _GetBoolValue(String itemName, bool bDefault)
         {
             bool ret = bDefault;
-            string sttr = GetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, itemName);
+            string sttr = GetRegistryValue(Registry.LocalMachine, REG_ESI_PATH, itemName);
 
             try
             {
@@ -1174,7 +1174,7 @@ namespace SollaRix
             }
             set
             {
-                _SetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_ENABLE_PREV_NEXT_BUTTONS, value);
+                _SetRegistryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_ENABLE_PREV_NEXT_BUTTONS, value);
             }
         }
 
@@ -1187,7 +1187,7 @@ namespace SollaRix
             }
             set
             {
-                _SetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_SIGVIEW_RESIZABLE, value);
+                _SetRegistryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_SIGVIEW_RESIZABLE, value);
             }
         }
 
@@ -1196,12 +1196,12 @@ namespace SollaRix
         {
             get
             {
-                return (SigToolESIDeviceGV.ButtonSize)_GetRegitryItem(Registry.LocalMachine, REG_ESI_PATH,
+                return (SigToolESIDeviceGV.ButtonSize)_GetRegistryItem(Registry.LocalMachine, REG_ESI_PATH,
                REG_ESI_SIGNING_BUTTONSIZE, SigToolESIDeviceGV.ButtonSize.Default, typeof(SigToolESIDeviceGV.ButtonSize));
             }
             set
             {
-                _SetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_SIGNING_BUTTONSIZE, value);
+                _SetRegistryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_SIGNING_BUTTONSIZE, value);
             }
         }
 
@@ -1213,7 +1213,7 @@ namespace SollaRix
             {
                 Size size = new Size(SigToolESIDeviceGV.ESIDefaults.SignViewWidth, SigToolESIDeviceGV.ESIDefaults.SignViewHeight);
 
-                string str = GetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_SIGNVIEW_PREFER_SIZE);
+                string str = GetRegistryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_SIGNVIEW_PREFER_SIZE);
 
                 try
                 {
@@ -1241,7 +1241,7 @@ namespace SollaRix
             }
             set
             {
-                _SetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_SIGNVIEW_PREFER_SIZE, string.Format("{0}, {1}", value.Width, value.Height));
+                _SetRegistryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_SIGNVIEW_PREFER_SIZE, string.Format("{0}, {1}", value.Width, value.Height));
             }
         }
 
@@ -1254,7 +1254,7 @@ namespace SollaRix
             }
             set
             {
-                _SetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_SIGNATUREIMAGE_ZOOM, value);
+                _SetRegistryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_SIGNATUREIMAGE_ZOOM, value);
             }
         }
 
@@ -1264,7 +1264,7 @@ namespace SollaRix
             get
             {
                 float ret = SigToolESIDeviceGV.ESIDefaults.SignatureImageBorderPercentage;
-                string str = GetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_SIGNATUREIMAGE_BORDER);
+                string str = GetRegistryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_SIGNATUREIMAGE_BORDER);
                 try
                 {
 
@@ -1288,7 +1288,7 @@ namespace SollaRix
             }
             set
             {
-                _SetRegisteryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_SIGNATUREIMAGE_BORDER, value);
+                _SetRegistryValue(Registry.LocalMachine, REG_ESI_PATH, REG_ESI_SIGNATUREIMAGE_BORDER, value);
             }
         }
         /// <summary>
@@ -1300,14 +1300,14 @@ namespace SollaRix
             WinAPIs.WF_PROTOCOL protcol = WinAPIs.WF_PROTOCOL.WFProtocolNone;
             // The per-session subkey is checked first, then the shared Volatile Environment key.
             string BaseRegKeyPath = String.Format(@"Volatile Environment\{0}", System.Diagnostics.Process.GetCurrentProcess().SessionId);
-            String MainlineValue = GetRegisteryValue(Registry.CurrentUser, BaseRegKeyPath, "ViewClient_Protocol");
+            String MainlineValue = GetRegistryValue(Registry.CurrentUser, BaseRegKeyPath, "ViewClient_Protocol");
 
             log.Debug("Registry key '" + BaseRegKeyPath + "': " + MainlineValue);
 
             if (string.IsNullOrEmpty(MainlineValue))
             {
                 BaseRegKeyPath = @"Volatile Environment";
-                MainlineValue = GetRegisteryValue(Registry.CurrentUser, BaseRegKeyPath, "ViewClient_Protocol");
+                MainlineValue = GetRegistryValue(Registry.CurrentUser, BaseRegKeyPath, "ViewClient_Protocol");
                 log.Debug("Registry key '" + BaseRegKeyPath + "': " + MainlineValue);
             }
             // The protocol names are matched case-insensitively; an unknown or missing value
